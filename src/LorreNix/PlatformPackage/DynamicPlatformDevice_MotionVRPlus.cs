@@ -1,0 +1,30 @@
+using System.IO.Ports;
+using System.Threading;
+using UnityEngine;
+
+namespace LorreNix.PlatformPackage
+{
+    /// <summary>
+    /// Same behaviour as MotionVR; only the controller object name differs.
+    /// </summary>
+    public class DynamicPlatformDevice_MotionVRPlus : DynamicPlatformDevice_MotionVR
+    {
+
+        public override void Activate()
+        {
+            if (MotionVR_Manager.Verbose)
+                Debug.Log("[MotionVR Plus] Activate");
+            if (_threadController == null)
+            {
+                _threadController = ThreadController.Instantiate(transform, "MotionVRPlus_ThreadController");
+            }
+            
+            if (!_threadController.IsRunning())
+            {
+                // The same Thread loop, and so the same MotionVR states and port number, is used
+                // here.
+                _threadController.StartThread(new ThreadController.ThreadAction(Thread), null, false);
+            }            
+        }
+    }
+}

@@ -1,0 +1,43 @@
+using UnityEngine;
+using UnityEngine.UI;
+using UnityEngine.UI.Extensions;
+
+namespace LorreNix.PlatformPackage.UI
+{
+	/// <summary>
+	/// Shows exactly one of the connected, searching and disconnected indicators for the motion
+	/// platform.
+	/// </summary>
+	public class Atom_MotionVRState : MonoBehaviour
+	{
+		public GameObject Connected;
+		public GameObject Searching;
+		public GameObject Disconnected;
+		public Button RetryButton;
+
+		void Start()
+		{
+			RetryButton.onClick = new Button.ButtonClickedEvent();
+			RetryButton.onClick.AddListener(() => { RestartResearch(); });
+
+			Update();
+		}
+
+		void Update()
+		{
+			Connected.SetActive(MotionVR_Manager.GetState() == State.Running);
+			// A lost connection is shown as searching, because the manager keeps trying to
+			// reconnect.
+			Searching.SetActive(MotionVR_Manager.GetState() == State.Searching || MotionVR_Manager.GetState() == State.ConnectionLost);
+			// Reads activeSelf just set above, so Disconnected covers every other state.
+			Disconnected.SetActive(!Connected.activeSelf && !Searching.activeSelf);
+			// Retry is offered only when the device is optional.
+			RetryButton.gameObject.SetActive(Singleton<MotionVR_Manager>.Instance.usage == Usage.Optionnal);
+		}
+
+		public void RestartResearch()
+		{
+			MotionVR_Manager.RestartResearch();
+		}
+	}
+}
