@@ -1,4 +1,3 @@
-using Ookii.Dialogs;
 using System.Diagnostics;
 using System.IO;
 using UnityEngine;

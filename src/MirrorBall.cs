@@ -3,7 +3,6 @@ using UnityEngine.UI;
 
 using Valve.VR;
 using System.Collections.Generic;
-using UnityEngine.XR;
 
 /// <summary>
 /// Builds a ring of spot lights on a small sphere around m_ball and drives the dome or box room the

@@ -4,7 +4,6 @@ using System.Threading;
 using UnityEngine;
 using Newtonsoft.Json;
 using System.IO.Ports;
-using Solvira;
 
 namespace LorreNix.PlatformPackage
 {

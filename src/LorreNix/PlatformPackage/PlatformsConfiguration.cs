@@ -1,7 +1,6 @@
 using System.IO;
 using UnityEngine;
 using Newtonsoft.Json;
-using PlatformVR;
 using LorreNix.PlatformPackage;
 using System;
 
