@@ -26,5 +26,16 @@ namespace LorreNix.PlatformPackage
                 _threadController.StartThread(new ThreadController.ThreadAction(Thread), null, false);
             }            
         }
+
+        /// <summary>
+        /// The surge actuator is driven over the seat's port by the same thread, so it shares the
+        /// seat's state, unless its usage is Disabled.
+        /// </summary>
+        public State GetSurgeActuatorState()
+        {
+            if (Singleton<MotionVR_Manager>.Instance.usage_surge == Usage.Disabled)
+                return State.Disabled;
+            return GetState();
+        }
     }
 }

@@ -58,7 +58,7 @@ namespace LorreNix.PlatformPackage.UI
 				cursorGlobal.anchorMin = cursorGlobal.anchorMax = (StaticVR_Manager.ClampCoG(StaticVR_Manager.GetCoG()) + Vector2.one) * 0.5f;
 
 				// Update center of gravity cursors on left and right platforms.
-				if (Singleton<StaticVR_Manager>.Instance.forcePlateDevice == ForcePlateDevice.KPAD || Singleton<StaticVR_Manager>.Instance.forcePlateDevice == ForcePlateDevice.MotionVRPlates)
+				if (PlatformsConfiguration.Singleton.forcePlateDevice == ForcePlateDevice.KPAD || PlatformsConfiguration.Singleton.forcePlateDevice == ForcePlateDevice.MotionVRPlates)
 				{
 					cursorLeft.gameObject.SetActive(true);
 					cursorRight.gameObject.SetActive(true);

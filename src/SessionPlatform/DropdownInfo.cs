@@ -1,0 +1,7 @@
+/// <summary>
+/// The value of a dropdown parameter.
+/// </summary>
+public class DropdownInfo
+{
+    public int IndexSelected;
+}

@@ -1,0 +1,50 @@
+/* Stand-in for the modem lines (DTR, RTS, CTS...) of a real serial port, which a
+ * pseudo-terminal does not have. Mono's SerialPort (libMonoPosixHelper.so) reads and sets
+ * them with TIOCMGET/TIOCMSET (TIOCMBIS/TIOCMBIC alike) when it opens a port; on a
+ * pseudo-terminal these fail with ENOTTY ("Inappropriate ioctl for device"). Preloaded, this
+ * shim keeps the lines of each pseudo-terminal itself; every other call goes to the real ioctl.
+ *
+ * Build: gcc -shared -fPIC -O2 -o ptyshim.so ptyshim.c -ldl
+ * Use:   LD_PRELOAD=/path/to/ptyshim.so mono Player.exe
+ */
+#define _GNU_SOURCE
+#include <dlfcn.h>
+#include <errno.h>
+#include <stdarg.h>
+#include <sys/ioctl.h>
+#include <sys/stat.h>
+#include <sys/sysmacros.h>
+
+static int lines[8 * 256]; /* modem lines per pseudo-terminal */
+
+/* Index of the pseudo-terminal slave (/dev/pts/N, majors 136 to 143) open on fd, or -1. */
+static int pty_index(int fd)
+{
+	struct stat st;
+	if (fstat(fd, &st) || !S_ISCHR(st.st_mode) || major(st.st_rdev) < 136 || major(st.st_rdev) > 143)
+		return -1;
+	return (major(st.st_rdev) - 136) * 256 + minor(st.st_rdev) % 256;
+}
+
+int ioctl(int fd, unsigned long req, ...)
+{
+	static int (*real)(int, unsigned long, ...);
+	va_list ap;
+	va_start(ap, req);
+	void *arg = va_arg(ap, void *);
+	va_end(ap);
+	if (!real)
+		real = (int (*)(int, unsigned long, ...))dlsym(RTLD_NEXT, "ioctl");
+	int r = real(fd, req, arg), i;
+	if (r == 0 || errno != ENOTTY || (i = pty_index(fd)) < 0)
+		return r;
+	int *v = arg;
+	switch (req) {
+	case TIOCMGET: *v = lines[i]; break;
+	case TIOCMSET: lines[i] = *v; break;
+	case TIOCMBIS: lines[i] |= *v; break;
+	case TIOCMBIC: lines[i] &= ~*v; break;
+	default: return r;
+	}
+	return 0;
+}
