@@ -75,7 +75,7 @@ namespace UnityEngine
         {
             var t = go.transform;
             var s = new System.Text.StringBuilder();
-            s.AppendLine(Path(go) + " (activeSelf=" + go.activeSelf + ", activeInHierarchy=" + go.activeInHierarchy + ", tag=" + go.tag + ")");
+            s.AppendLine(Path(go) + " (activeSelf=" + go.activeSelf + ", activeInHierarchy=" + go.activeInHierarchy + ", tag=" + go.tag + ", children=" + t.childCount + ")");
             s.AppendLine("  position=" + t.position + " rotation=" + t.eulerAngles + " localScale=" + t.localScale);
             foreach (var c in go.components)
             {
