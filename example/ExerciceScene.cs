@@ -157,6 +157,7 @@ public static class ExerciceScene
         activator.AddComponent<CommunicationManagerActivator>();
 
         MirrorBallRig(head.transform, prefabs);
+        PlatformObjects.AddToExercice(c);
     }
 
     // The mirror-ball rig: the ball and its spots, the dome or box room they land on, and the rig's controls.

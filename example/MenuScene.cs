@@ -104,5 +104,6 @@ public static class MenuScene
             }
             : new ParameterBinding[0]);
         activator.AddComponent<CommunicationManagerActivator>();
+        PlatformObjects.AddToMenu(c, StartButton);
     }
 }

@@ -3,6 +3,10 @@
  * them with TIOCMGET/TIOCMSET (TIOCMBIS/TIOCMBIC alike) when it opens a port; on a
  * pseudo-terminal these fail with ENOTTY ("Inappropriate ioctl for device"). Preloaded, this
  * shim keeps the lines of each pseudo-terminal itself; every other call goes to the real ioctl.
+ * It also keeps a read's timeout on a pseudo-terminal: Mono waits for input with poll and, when a
+ * signal interrupts it (its garbage collector stops threads with signals), polls again for the whole
+ * timeout, so in a busy program a port that has gone silent never times out (ReadTimeout). Here an
+ * interrupted poll on one pseudo-terminal goes on for what is left of its timeout.
  *
  * Build: gcc -shared -fPIC -O2 -o ptyshim.so ptyshim.c -ldl
  * Use:   LD_PRELOAD=/path/to/ptyshim.so mono Player.exe
@@ -10,10 +14,12 @@
 #define _GNU_SOURCE
 #include <dlfcn.h>
 #include <errno.h>
+#include <poll.h>
 #include <stdarg.h>
 #include <sys/ioctl.h>
 #include <sys/stat.h>
 #include <sys/sysmacros.h>
+#include <time.h>
 
 static int lines[8 * 256]; /* modem lines per pseudo-terminal */
 
@@ -47,4 +53,30 @@ int ioctl(int fd, unsigned long req, ...)
 	default: return r;
 	}
 	return 0;
+}
+
+static long now_ms(void)
+{
+	struct timespec t;
+	clock_gettime(CLOCK_MONOTONIC, &t);
+	return t.tv_sec * 1000L + t.tv_nsec / 1000000;
+}
+
+int poll(struct pollfd *fds, nfds_t n, int timeout)
+{
+	static int (*real)(struct pollfd *, nfds_t, int);
+	if (!real)
+		real = (int (*)(struct pollfd *, nfds_t, int))dlsym(RTLD_NEXT, "poll");
+	if (n != 1 || timeout <= 0 || pty_index(fds[0].fd) < 0)
+		return real(fds, n, timeout);
+	long end = now_ms() + timeout;
+	for (;;) {
+		int r = real(fds, n, timeout);
+		if (r >= 0 || errno != EINTR)
+			return r;
+		if ((timeout = end - now_ms()) <= 0) {
+			fds[0].revents = 0;
+			return 0;
+		}
+	}
 }

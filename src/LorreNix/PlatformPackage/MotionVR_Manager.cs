@@ -249,6 +249,8 @@ namespace LorreNix.PlatformPackage
         protected override void Awake()
         {
             base.Awake();
+            // A later copy (its scene loaded again) is already destroyed; the kept device is not its to reset.
+            if (Instance != this) return;
 
             // Runs before the explicit configuration load on the next line, but the getter already
             // loads it itself, so the device is resolved either way.

@@ -47,6 +47,10 @@ namespace LorreNix.PlatformPackage
 
         public override StateMachine.State Process()
         {
+            // Checked first, as in the seat's research, so the application can quit while a plate is missing.
+            if (StaticVR_Manager.IsShutdownInProgress())
+                return new StaticVRState_Closure();
+
             if (StaticVR_Manager.Instance.usage == Usage.Optionnal)
             {
                 if (timer.Elapsed.TotalSeconds > duration)
@@ -425,7 +429,7 @@ namespace LorreNix.PlatformPackage
     }
 
     /// <summary>
-    /// Asks both plates to stop streaming, waits 0.1 s, then stops the machine with ShutDown. The
+    /// Asks both plates to stop streaming, waits 0.1 s, then stops the machine with Quitting. The
     /// plates are closed on exit, after the stop commands have been sent.
     /// </summary>
     public class StaticVRState_Closure : StaticVRState
@@ -454,7 +458,7 @@ namespace LorreNix.PlatformPackage
         public override StateMachine.State Process()
         {
             if (timer.Elapsed.TotalSeconds > duration)
-                return new StateMachine.Stop((int)State.ShutDown);
+                return new StateMachine.Stop((int)State.Quitting);
             return base.Process();
         }
 

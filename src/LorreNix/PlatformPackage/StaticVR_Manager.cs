@@ -71,6 +71,8 @@ namespace LorreNix.PlatformPackage
         protected override void Awake()
         {
             base.Awake();
+            // A later copy (its scene loaded again) is already destroyed; the kept device is not its to reset.
+            if (Instance != this) return;
 
             if (CurrentForcePlateDevice != null) Application.wantsToQuit += CurrentForcePlateDevice.WantsToQuit;
 
