@@ -158,6 +158,7 @@ public static class ExerciceScene
 
         MirrorBallRig(head.transform, prefabs);
         PlatformObjects.AddToExercice(c);
+        ReportObjects.AddToExercice(c);
     }
 
     // The mirror-ball rig: the ball and its spots, the dome or box room they land on, and the rig's controls.

@@ -124,9 +124,8 @@ namespace LorreNix.PlatformPackage
                 Complex[] complexData = new Complex[(int)Mathf.Pow(2, Mathf.CeilToInt(Mathf.Log(positions.Count, 2)))];
                 for (int i = 0; i < complexData.Length; i++)
                 {
-                    // The real part holds the sample time and the imaginary part holds the
-                    // distance of the position from the origin.
-                    complexData[i] = new Complex(i / samplingFrequency, i < positions.Count ? positions[i].magnitude : 0);
+                    // The imaginary part holds the distance of the position from the origin.
+                    complexData[i] = new Complex(0, i < positions.Count ? positions[i].magnitude : 0);
                 }
 
                 FourierTransform.FFT(complexData, FourierTransform.Direction.Forward);
