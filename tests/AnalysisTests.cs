@@ -4,7 +4,6 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using System.Threading;
 using LorreNix.PlatformPackage;
 using PdfSharp.Pdf.IO;
@@ -13,12 +12,10 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI.Extensions;
 using Xunit;
 
-// Job 16 from the start over the plates stand-in (built here with gcc, the shim preloaded as for
-// DevicesTests), in real time; then its rules, with the positions handed to the recording.
-public class AnalysisTests : PlayerSession
+// Job 16 from the start over the plates stand-in, in real time; then its rules, with the positions
+// handed to the recording.
+public class AnalysisTests : DeviceSession
 {
-    static string Sources([CallerFilePath] string file = "") => Path.GetFullPath(Path.Combine(Path.GetDirectoryName(file), "../stubs/devices"));
-
     // The Exercice scene's recording, its start moved back (the clock is the wall clock).
     static Analysis_Manager.AnalysisData Recording(double secondsAgo)
     {
@@ -46,72 +43,51 @@ public class AnalysisTests : PlayerSession
     [Fact]
     public void Job16_RecordsTheCentreOfGravityOverThePlatesAndExportsTheReport()
     {
-        Assert.True(File.ReadAllText("/proc/self/maps").Contains("ptyshim"), "the tests need LD_PRELOAD=.../ptyshim.so (README, Build and test)");
-        using (var gcc = Process.Start("gcc", $"-O2 -o plates {Sources()}/plates.c"))
-            Assert.True(gcc.WaitForExit(60000) && gcc.ExitCode == 0, "gcc plates");
-        string path = PlatformsConfiguration.path;
-        PlatformsConfiguration.path = Path.GetFullPath("platforms.cfg");
-        File.WriteAllText(PlatformsConfiguration.path, $"{{ \"leftBaseline\": {{}}, \"rightBaseline\": {{}}, \"forcePlateDevice\": {(int)ForcePlateDevice.KPAD} }}");
-        PlatformsConfiguration.Singleton = null;
-        int port = new System.Random().Next(500, 990) * 2;
         // Both plates heavier at the front: (0, 0.5) of the 0.9 x 0.6 m pair, (0, 0.15) m.
-        var plates = Process.Start(new ProcessStartInfo("./plates", $"/dev/ttyUSB{port} /dev/ttyUSB{port + 1} 15 15 5 5 15 15 5 5")
-            { UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true });
-        void For(double seconds, Func<bool> done = null)
+        Start(DynamicPlatformDevice.NONE, ForcePlateDevice.KPAD, "15 15 5 5 15 15 5 5");
+        // A frame every 20 ms in real time, counted, so that the recording holds about 200 samples
+        // however fast the machine is: its spectrum's bins, and which of them leads, depend on that count.
+        void For(double seconds)
         {
-            for (var clock = Stopwatch.StartNew(); done != null ? !done() : clock.Elapsed.TotalSeconds < seconds; Thread.Sleep(10))
+            var clock = Stopwatch.StartNew();
+            for (int frame = 1; frame <= seconds * 50; frame++)
             {
-                Assert.True(done == null || clock.Elapsed.TotalSeconds < seconds, "within " + seconds + " s");
                 Engine.Step();
+                long ahead = frame * 20L - clock.ElapsedMilliseconds;
+                if (ahead > 0) Thread.Sleep((int)ahead);
             }
         }
-        try
-        {
-            Restart();
-            For(15, () => StaticVR_Manager.GetState() == State.Running && StaticVR_Manager.GetWeight() > 79.9f);
-            Do("click Start");
-            For(1);
-            Do("click StartRecording");
-            Assert.True(Shown("StopRecording") && !Shown("StartRecording"));
-            For(2);
-            // Left 40 kg centred, right 60 kg on its right, three quarters at the front: (0.378, 0.3), (0.170, 0.09) m.
-            plates.StandardInput.WriteLine("left 10 10 10 10");
-            plates.StandardInput.WriteLine("right 0 45 0 15");
-            For(2);
-            Do("click StopRecording");
-            string[] r = Results();
+        Until(() => StaticVR_Manager.GetState() == State.Running && StaticVR_Manager.GetWeight() > 79.9f, 15, "plates streaming");
+        Do("click Start");
+        For(1);
+        Do("click StartRecording");
+        Assert.True(Shown("StopRecording") && !Shown("StartRecording"));
+        For(2);
+        // Left 40 kg centred, right 60 kg on its right, three quarters at the front: (0.378, 0.3), (0.170, 0.09) m.
+        plates.Process.StandardInput.WriteLine("left 10 10 10 10");
+        plates.Process.StandardInput.WriteLine("right 0 45 0 15");
+        For(2);
+        Do("click StopRecording");
+        string[] r = Results();
 
-            Assert.True(Shown("StartRecording") && !Shown("StopRecording") && !Shown("RecordingFeedback"));
-            Assert.Equal(2, PdfReader.Open(Assert.Single(Reports()), PdfDocumentOpenMode.Import).PageCount);
-            Assert.StartsWith("00:00:0", r[0]);
-            // Amplitudes from the origin to the far corner (the smoothing may overshoot a little); the mean
-            // lies between the two loads.
-            Assert.InRange(Number(r[2]), 0.17f, 0.19f);
-            Assert.InRange(Number(r[3]), 0.15f, 0.16f);
-            Assert.InRange(Number(r[4]), 0.04f, 0.13f);
-            Assert.InRange(Number(r[5]), 0.09f, 0.15f);
-            // 0.18 m between the two (and a little overshoot) in 4 s.
-            Assert.InRange(Number(r[6]), 0.04f, 0.07f);
-            // A step: its spectrum falls with the frequency, so the last bin below 1 Hz leads.
-            Assert.InRange(Number(r[8]), 0.85f, 1f);
-            Assert.StartsWith("Optokinetic - ", Text("RecordData"));
-            Assert.Equal(256, Get<UILineRenderer>("FrequencyGraph").Points.Length);
-            Assert.Equal(100, Get<UILineRenderer>("StatokinesigramEllipseGraph").Points.Length);
-            var path2D = Get<UILineRenderer>("StatokinesigramGraph").Points;
-            Assert.True(Vector2.Distance(new Vector2(0.5f, 0.75f), path2D[0]) < 0.01f && Vector2.Distance(new Vector2(0.689f, 0.65f), path2D.Last()) < 0.01f);
-        }
-        finally
-        {
-            for (var clock = Stopwatch.StartNew(); !Engine.HasQuit && clock.Elapsed.TotalSeconds < 15; Thread.Sleep(10))
-            {
-                Application.Quit();
-                Engine.Step();
-            }
-            plates.StandardInput.Close();
-            plates.WaitForExit(5000);
-            PlatformsConfiguration.path = path;
-            PlatformsConfiguration.Singleton = null;
-        }
+        Assert.True(Shown("StartRecording") && !Shown("StopRecording") && !Shown("RecordingFeedback"));
+        Assert.Equal(2, PdfReader.Open(Assert.Single(Reports()), PdfDocumentOpenMode.Import).PageCount);
+        Assert.StartsWith("00:00:0", r[0]);
+        // Amplitudes from the origin to the far corner (the smoothing may overshoot a little); the mean
+        // lies between the two loads.
+        Assert.InRange(Number(r[2]), 0.17f, 0.19f);
+        Assert.InRange(Number(r[3]), 0.15f, 0.16f);
+        Assert.InRange(Number(r[4]), 0.04f, 0.13f);
+        Assert.InRange(Number(r[5]), 0.09f, 0.15f);
+        // 0.18 m between the two (and a little overshoot) in 4 s.
+        Assert.InRange(Number(r[6]), 0.04f, 0.07f);
+        // A step near the middle of about 200 samples (256 bins of 0.29 Hz): the last bin below 1 Hz leads.
+        Assert.InRange(Number(r[8]), 0.85f, 1f);
+        Assert.StartsWith("Optokinetic - ", Text("RecordData"));
+        Assert.Equal(256, Get<UILineRenderer>("FrequencyGraph").Points.Length);
+        Assert.Equal(100, Get<UILineRenderer>("StatokinesigramEllipseGraph").Points.Length);
+        var path2D = Get<UILineRenderer>("StatokinesigramGraph").Points;
+        Assert.True(Vector2.Distance(new Vector2(0.5f, 0.75f), path2D[0]) < 0.01f && Vector2.Distance(new Vector2(0.689f, 0.65f), path2D.Last()) < 0.01f);
     }
 
     [Fact]

@@ -12,12 +12,12 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The jobs 14, 15, 17 and 18 over the device stand-ins (stubs/devices, built with gcc), from the
-// start as the player builds it, in real time; then the seat's and the plates' rules. The process needs
-// the shim preloaded (README, "Build and test"). Each test has its own plate links (/dev/ttyUSBn).
-public class DevicesTests : PlayerSession, IDisposable
+// A session over the device stand-ins (stubs/devices, built with gcc), from the start as the player
+// builds it, in real time. The process needs the shim preloaded (README, "Build and test"). Each test
+// has its own plate links (/dev/ttyUSBn).
+public abstract class DeviceSession : PlayerSession, IDisposable
 {
-    class Device
+    protected class Device
     {
         public Process Process;
         public readonly List<string> Lines = new List<string>();
@@ -32,9 +32,9 @@ public class DevicesTests : PlayerSession, IDisposable
     readonly List<Device> devices = new List<Device>();
     readonly string path = PlatformsConfiguration.path, dir;
     readonly int port = new System.Random().Next(50, 490) * 2;
-    Device seat, plates;
+    protected Device seat, plates;
 
-    public DevicesTests()
+    protected DeviceSession()
     {
         dir = Directory.GetCurrentDirectory();
         string home = Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData);
@@ -65,7 +65,7 @@ public class DevicesTests : PlayerSession, IDisposable
     }
 
     // platforms.cfg choosing the devices, then both stand-ins as asked, then the player's start.
-    void Start(DynamicPlatformDevice chair, ForcePlateDevice plate, string loads = null)
+    protected void Start(DynamicPlatformDevice chair, ForcePlateDevice plate, string loads = null)
     {
         Assert.True(File.ReadAllText("/proc/self/maps").Contains("ptyshim"), "the tests need LD_PRELOAD=.../ptyshim.so (README, Build and test)");
         Directory.CreateDirectory(Path.GetDirectoryName(PlatformsConfiguration.path));
@@ -92,7 +92,7 @@ public class DevicesTests : PlayerSession, IDisposable
     }
 
     // Frames in real time until done (the devices run on their own threads and clocks).
-    static void Until(Func<bool> done, double seconds, string what)
+    protected static void Until(Func<bool> done, double seconds, string what)
     {
         for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
         {
@@ -100,7 +100,11 @@ public class DevicesTests : PlayerSession, IDisposable
             Engine.Step();
         }
     }
+}
 
+// The jobs 14, 15, 17 and 18 over the device stand-ins; then the seat's and the plates' rules.
+public class DevicesTests : DeviceSession
+{
     // The seat's last decoded command: the four cylinders (FFFF = 0.2 m), within 2 steps, CRC checked.
     bool Cylinders(params int[] expected)
     {
