@@ -18,6 +18,8 @@ public static class Make
         return go;
     }
 
+    public static T Add<T>(Transform parent, string name) where T : Component => Obj(name, parent).AddComponent<T>();
+
     public static GameObject At(this GameObject go, float x, float y, float z) { go.transform.localPosition = new Vector3(x, y, z); return go; }
 
     /// <summary>A text in English or French by the current language (TranslateText).</summary>

@@ -17,7 +17,7 @@ public static class PlatformObjects
     {
         AddToExercice(canvas);
         // An overlay beside the start button, its first child showing while the button is hidden.
-        var blocker = Add<StartButtonBlocker>(canvas, "StartButtonBlocker");
+        var blocker = Make.Add<StartButtonBlocker>(canvas, "StartButtonBlocker");
         blocker.gameObject.AddComponent<RectTransform>();
         startButton.gameObject.AddComponent<RectTransform>();
         blocker.startButton = startButton.gameObject;
@@ -36,25 +36,25 @@ public static class PlatformObjects
         // Filled while inactive, so that Awake finds every reference set, as when a scene loads.
         var variables = Object.FindObjectOfType<Variables>();
         var package = Make.Obj("PlatformPackage", variables != null ? variables.transform : null, false).transform;
-        var motion = Add<MotionVR_Manager>(package, "MotionVR_Manager");
+        var motion = Make.Add<MotionVR_Manager>(package, "MotionVR_Manager");
         motion.usage = Usage.Optionnal;
         motion.dynamicPlatformDevices.Add(null);
-        motion.dynamicPlatformDevices.Add(Add<DynamicPlatformDevice_MotionSystem>(motion.transform, "MotionSystem"));
-        motion.dynamicPlatformDevices.Add(Add<DynamicPlatformDevice_MotionVR>(motion.transform, "MotionVR"));
-        motion.dynamicPlatformDevices.Add(Add<DynamicPlatformDevice_MotionVRPlus>(motion.transform, "MotionVRPlus"));
-        var statics = Add<StaticVR_Manager>(package, "StaticVR_Manager");
+        motion.dynamicPlatformDevices.Add(Make.Add<DynamicPlatformDevice_MotionSystem>(motion.transform, "MotionSystem"));
+        motion.dynamicPlatformDevices.Add(Make.Add<DynamicPlatformDevice_MotionVR>(motion.transform, "MotionVR"));
+        motion.dynamicPlatformDevices.Add(Make.Add<DynamicPlatformDevice_MotionVRPlus>(motion.transform, "MotionVRPlus"));
+        var statics = Make.Add<StaticVR_Manager>(package, "StaticVR_Manager");
         statics.forcePlateDevices.Add(null);
         statics.forcePlateDevices.Add(Plates(statics.transform, "KPAD", new Vector2(0.4f, 0.6f), new Vector2(0.5f, 0)));
         statics.forcePlateDevices.Add(Plates(statics.transform, "MotionVRPlates", new Vector2(0.35f, 0.5f), new Vector2(0.45f, 0)));
-        statics.forcePlateDevices.Add(Add<ForcePlateDevice_AMTI>(statics.transform, "AMTI"));
-        Add<StaticVR_Controller>(package, "StaticVR_Controller");
+        statics.forcePlateDevices.Add(Make.Add<ForcePlateDevice_AMTI>(statics.transform, "AMTI"));
+        Make.Add<StaticVR_Controller>(package, "StaticVR_Controller");
         package.gameObject.SetActive(true);
     }
 
     // Two plates side by side: the size of one, and the offset from the left plate to the right one (m).
     static ForcePlateDevice_KFORCEPlates Plates(Transform parent, string name, Vector2 size, Vector2 space)
     {
-        var plates = Add<ForcePlateDevice_KFORCEPlates>(parent, name);
+        var plates = Make.Add<ForcePlateDevice_KFORCEPlates>(parent, name);
         plates._platformModelSettings = new ForcePlateDevice_Base.PlatformSetting { platformSize = size, platformSpace = space };
         plates._kalmanSettings = new ForcePlateDevice_Base.KalmanSettings();
         return plates;
@@ -63,17 +63,17 @@ public static class PlatformObjects
     static void Panel(Transform canvas)
     {
         // The manager first: its Start hides the sub-panels before theirs would read a missing device.
-        var ui = Add<UIManager>(canvas, "PlatformPanel");
+        var ui = Make.Add<UIManager>(canvas, "PlatformPanel");
         var t = ui.transform;
         ui.mainPanelRectTransform = ui.gameObject.AddComponent<RectTransform>();
-        ui.OpenCloseButton = Add<Button>(t, "PlatformsOpenClose");
-        ui.ButtonArrowImage = Add<RectTransform>(ui.OpenCloseButton.transform, "PlatformsArrow");
+        ui.OpenCloseButton = Make.Add<Button>(t, "PlatformsOpenClose");
+        ui.ButtonArrowImage = Make.Add<RectTransform>(ui.OpenCloseButton.transform, "PlatformsArrow");
 
-        var plates = Add<Atom_StaticVRState>(t, "StaticVRState");
+        var plates = Make.Add<Atom_StaticVRState>(t, "StaticVRState");
         Lights(plates.transform, "StaticVR", out plates.Connected, out plates.Searching, out plates.Disconnected, out plates.RetryButton);
-        var seat = Add<Atom_MotionVRState>(t, "MotionVRState");
+        var seat = Make.Add<Atom_MotionVRState>(t, "MotionVRState");
         Lights(seat.transform, "MotionVR", out seat.Connected, out seat.Searching, out seat.Disconnected, out seat.RetryButton);
-        var surge = Add<Atom_MotionVRPlusState>(t, "MotionVRPlusState");
+        var surge = Make.Add<Atom_MotionVRPlusState>(t, "MotionVRPlusState");
         Lights(surge.transform, "MotionVRPlus", out surge.Connected, out surge.Searching, out surge.Disconnected, out surge.RetryButton);
         ui.StaticVRBlock = plates.gameObject;
         ui.MotionVRBlock = seat.gameObject;
@@ -82,38 +82,38 @@ public static class PlatformObjects
         ui.SubPanel = Make.Obj("PlatformSubPanel", t);
         ui.SubPanel_StaticVRBlock = Make.Obj("SubPanel_StaticVR", ui.SubPanel.transform);
         var s = ui.SubPanel_StaticVRBlock.transform;
-        var feedback = Add<Atom_StaticVRFeedback>(s, "StaticVRFeedback");
-        feedback.WeightText = Add<Text>(feedback.transform, "Weight");
-        feedback.cursorLeft = Add<RectTransform>(feedback.transform, "CoGLeft");
-        feedback.cursorRight = Add<RectTransform>(feedback.transform, "CoGRight");
-        feedback.cursorGlobal = Add<RectTransform>(feedback.transform, "CoG");
-        feedback.TareButton = Add<Button>(feedback.transform, "Tare");
-        feedback.Background = Add<Image>(feedback.transform, "FeedbackBackground");
-        var sensitivity = Add<Atom_StaticVRSettings>(s, "StaticVRSettings");
-        sensitivity.SensitivityText = Add<Text>(sensitivity.transform, "SensitivityText");
-        sensitivity.Sensitivity = Add<Slider>(sensitivity.transform, "Sensitivity");
+        var feedback = Make.Add<Atom_StaticVRFeedback>(s, "StaticVRFeedback");
+        feedback.WeightText = Make.Add<Text>(feedback.transform, "Weight");
+        feedback.cursorLeft = Make.Add<RectTransform>(feedback.transform, "CoGLeft");
+        feedback.cursorRight = Make.Add<RectTransform>(feedback.transform, "CoGRight");
+        feedback.cursorGlobal = Make.Add<RectTransform>(feedback.transform, "CoG");
+        feedback.TareButton = Make.Add<Button>(feedback.transform, "Tare");
+        feedback.Background = Make.Add<Image>(feedback.transform, "FeedbackBackground");
+        var sensitivity = Make.Add<Atom_StaticVRSettings>(s, "StaticVRSettings");
+        sensitivity.SensitivityText = Make.Add<Text>(sensitivity.transform, "SensitivityText");
+        sensitivity.Sensitivity = Make.Add<Slider>(sensitivity.transform, "Sensitivity");
         sensitivity.Sensitivity.minValue = 10;
         sensitivity.Sensitivity.maxValue = 300;
 
         ui.SubPanel_MotionVRBlock = Make.Obj("SubPanel_MotionVR", ui.SubPanel.transform);
         var m = ui.SubPanel_MotionVRBlock.transform;
-        var settings = Add<Atom_MotionVRSettings>(m, "MotionVRSettings");
-        settings.Cursor = Add<RectTransform>(settings.transform, "SeatCursor");
-        settings.AllFactorsFeedback = Add<UILineRenderer>(settings.transform, "SeatFactors");
+        var settings = Make.Add<Atom_MotionVRSettings>(m, "MotionVRSettings");
+        settings.Cursor = Make.Add<RectTransform>(settings.transform, "SeatCursor");
+        settings.AllFactorsFeedback = Make.Add<UILineRenderer>(settings.transform, "SeatFactors");
         foreach (var side in new[] { "Rear", "Front", "Left", "Right", "Bottom", "Top" })
         {
-            typeof(Atom_MotionVRSettings).GetField(side + "Text").SetValue(settings, Add<Text>(settings.transform, "Factor" + side + "Text"));
-            typeof(Atom_MotionVRSettings).GetField(side + "Slider").SetValue(settings, Add<Slider>(settings.transform, "Factor" + side));
+            typeof(Atom_MotionVRSettings).GetField(side + "Text").SetValue(settings, Make.Add<Text>(settings.transform, "Factor" + side + "Text"));
+            typeof(Atom_MotionVRSettings).GetField(side + "Slider").SetValue(settings, Make.Add<Slider>(settings.transform, "Factor" + side));
         }
-        settings.ManualControlToggle = Add<Toggle>(settings.transform, "ManualControl");
-        settings.FlexibleModeToggle = Add<Toggle>(settings.transform, "FlexibleMode");
-        var amplitude = Add<Atom_MotionVRGlobalAmplitude>(m, "MotionVRGlobalAmplitude");
-        amplitude.AmplitudeText = Add<Text>(amplitude.transform, "GlobalAmplitudeText");
-        amplitude.Amplitude = Add<Slider>(amplitude.transform, "GlobalAmplitude");
+        settings.ManualControlToggle = Make.Add<Toggle>(settings.transform, "ManualControl");
+        settings.FlexibleModeToggle = Make.Add<Toggle>(settings.transform, "FlexibleMode");
+        var amplitude = Make.Add<Atom_MotionVRGlobalAmplitude>(m, "MotionVRGlobalAmplitude");
+        amplitude.AmplitudeText = Make.Add<Text>(amplitude.transform, "GlobalAmplitudeText");
+        amplitude.Amplitude = Make.Add<Slider>(amplitude.transform, "GlobalAmplitude");
         Make.Obj("HandleLightMode", Make.Obj("Handle", Make.Obj("Handle Slide Area", amplitude.Amplitude.transform).transform).transform);
         amplitude.Presets = new Button[5];
         for (int i = 0; i < 5; i++)
-            amplitude.Presets[i] = Add<Button>(amplitude.transform, "Preset" + i * 25);
+            amplitude.Presets[i] = Make.Add<Button>(amplitude.transform, "Preset" + i * 25);
     }
 
     static void Lights(Transform atom, string device, out GameObject connected, out GameObject searching, out GameObject disconnected, out Button retry)
@@ -121,15 +121,15 @@ public static class PlatformObjects
         connected = Make.Label(device + "Connected", atom, "Connected", "Connecté").gameObject;
         searching = Make.Label(device + "Searching", atom, "Searching...", "Recherche...").gameObject;
         disconnected = Make.Label(device + "Disconnected", atom, "Not connected", "Non connecté").gameObject;
-        retry = Add<Button>(atom, device + "Retry");
+        retry = Make.Add<Button>(atom, device + "Retry");
     }
 
     static void Popups(Transform canvas)
     {
-        var popups = Add<PopupsManager>(canvas, "PlatformPopups");
+        var popups = Make.Add<PopupsManager>(canvas, "PlatformPopups");
         var t = popups.transform;
         popups.TareIssue = Make.Label("TareIssue", t, "Inconsistent weight: tare the plates", "Poids incohérent : faites la tare").gameObject;
-        popups.WeightLabel = Add<Text>(popups.TareIssue.transform, "TareIssueWeight");
+        popups.WeightLabel = Make.Add<Text>(popups.TareIssue.transform, "TareIssueWeight");
         popups.ConnectionIssueStaticVR = Make.Label("ConnectionIssueStaticVR", t, "Force plates not connected", "Plateformes de force non connectées").gameObject;
         popups.ConnectionIssueMotionVR = Make.Label("ConnectionIssueMotionVR", t, "Seat not connected", "Siège non connecté").gameObject;
         popups.ConnectionIssueMotionVRPlus = Make.Label("ConnectionIssueMotionVRPlus", t, "Surge actuator not connected", "Vérin de poussée non connecté").gameObject;
@@ -138,5 +138,4 @@ public static class PlatformObjects
         popups.MovetoParkPosition = Make.Label("MovetoParkPosition", t, "The seat is moving to its park position", "Le siège rejoint sa position de parking").gameObject;
     }
 
-    static T Add<T>(Transform parent, string name) where T : Component => Make.Obj(name, parent).AddComponent<T>();
 }
