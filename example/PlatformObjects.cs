@@ -75,6 +75,8 @@ public static class PlatformObjects
         Lights(seat.transform, "MotionVR", out seat.Connected, out seat.Searching, out seat.Disconnected, out seat.RetryButton);
         var surge = Make.Add<Atom_MotionVRPlusState>(t, "MotionVRPlusState");
         Lights(surge.transform, "MotionVRPlus", out surge.Connected, out surge.Searching, out surge.Disconnected, out surge.RetryButton);
+        // Its lights follow the seat only when MotionVRPlus is configured: until then "Not connected" alone.
+        surge.Connected.SetActive(false); surge.Searching.SetActive(false);
         ui.StaticVRBlock = plates.gameObject;
         ui.MotionVRBlock = seat.gameObject;
         ui.MotionVRPlusBlock = surge.gameObject;

@@ -208,7 +208,7 @@ public class PlayerTests : PlayerSession
         Do("click Start", "press Escape", "wait 0.05");
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
         File.WriteAllText("gp.lock", "");
-        Do("click Start", "click Close", "press Space");
+        Do("slider Speed 30", "click Start", "click Close", "press Space");
         Assert.True(Shown("MarkingPopup"));
         Assert.True(Shown("Play"));
         Do("input Mark 15");
@@ -216,8 +216,11 @@ public class PlayerTests : PlayerSession
         Assert.False(Engine.HasQuit);
         Do("press Return");
         Assert.True(Engine.HasQuit);
-        Assert.Contains("Comfort note", File.ReadAllText("Output.json"));
-        Assert.Contains("\"Content\": \"10\"", File.ReadAllText("Output.json"));
+        var output = CommunicationManager.ImportClass("Output.json", typeof(CommunicationSettings), false) as CommunicationSettings;
+        var parameters = output.Settings.SessionParametersManager.ParameterManager.Parameters.Values;
+        var note = parameters.Single(p => p.ParameterType == AParameter.Type.RESULTPARAMETER);
+        Assert.Equal(("Comfort note", "10"), (note.Name["English"], note.Content));
+        Assert.Equal(30.0, parameters.Single(p => p.Id == "Speed").Content);
     }
 
     [Fact]
