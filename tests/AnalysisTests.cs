@@ -7,6 +7,7 @@ using System.Reflection;
 using System.Threading;
 using LorreNix.PlatformPackage;
 using PdfSharp.Pdf.IO;
+using SFB;
 using UnityEngine;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI.Extensions;
@@ -73,10 +74,9 @@ public class AnalysisTests : DeviceSession
         Assert.True(Shown("StartRecording") && !Shown("StopRecording") && !Shown("RecordingFeedback"));
         Assert.Equal(2, PdfReader.Open(Assert.Single(Reports()), PdfDocumentOpenMode.Import).PageCount);
         Assert.StartsWith("00:00:0", r[0]);
-        // Amplitudes from the origin to the far corner (the smoothing may overshoot a little); the mean
-        // lies between the two loads.
+        // Amplitudes between the two loads (the smoothing may overshoot a little); the mean lies between them.
         Assert.InRange(Number(r[2]), 0.17f, 0.19f);
-        Assert.InRange(Number(r[3]), 0.15f, 0.16f);
+        Assert.InRange(Number(r[3]), 0.06f, 0.07f);
         Assert.InRange(Number(r[4]), 0.04f, 0.13f);
         Assert.InRange(Number(r[5]), 0.09f, 0.15f);
         // 0.18 m between the two (and a little overshoot) in 4 s.
@@ -119,10 +119,10 @@ public class AnalysisTests : DeviceSession
 
         Assert.Equal(new Vector2(3, -2), ellipse.Center);
         Assert.Equal(Mathf.PI / 4f, ellipse.Rotation, 5);
-        // Half axes sqrt(4.6 * variance) of the unsigned distances: to the main line (|d|/sqrt 2: variance 1/9)
-        // and to its perpendicular through the centre (|2s + d|/sqrt 2: variance 5/6).
-        Assert.Equal(Mathf.Sqrt(4.6f * 5f / 6f), ellipse.A, 4);
-        Assert.Equal(Mathf.Sqrt(4.6f / 9f), ellipse.B, 4);
+        // Half axes sqrt(4.6 * variance) of the signed distances: to the main line (d/sqrt 2: variance 1/3)
+        // and to its perpendicular through the centre ((2s + d)/sqrt 2: variance 16/3).
+        Assert.Equal(Mathf.Sqrt(4.6f * 16f / 3f), ellipse.A, 4);
+        Assert.Equal(Mathf.Sqrt(4.6f / 3f), ellipse.B, 4);
         Assert.Equal(Mathf.PI * ellipse.A * ellipse.B, ellipse.GetEllipseArea(), 5);
     }
 
@@ -148,6 +148,14 @@ public class AnalysisTests : DeviceSession
         data.AddPosition(Vector2.zero, 0f);
         Do("click StopRecording");
         Assert.Equal("undefined", Results()[7]);
+
+        // Off the origin, the amplitudes are the sway's own range.
+        data = Recording(100);
+        data.AddPosition(new Vector2(300, 400), 1.6f);
+        data.AddPosition(new Vector2(100, 350), 1.6f);
+        Do("click StopRecording");
+        r = Results();
+        Assert.Equal(new[] { "200.00", "50.00" }, new[] { r[2], r[3] });
     }
 
     [Fact]
@@ -173,5 +181,29 @@ public class AnalysisTests : DeviceSession
         // Three seconds after the export, it quits.
         Engine.RunSeconds(3.1f);
         Assert.True(Engine.HasQuit);
+    }
+
+    [Fact]
+    public void AnEmptyRecordingIsExportedAndACancelledSaveLetsTheApplicationQuit()
+    {
+        Recording(0);
+        Do("click StopRecording");
+        Engine.Run(5);
+        Assert.Single(Reports());
+
+        // The save dialog cancelled at the stop, then at the quit: nothing is written, and the next quit goes through.
+        StandaloneFileBrowser.Cancelled = true;
+        try
+        {
+            Recording(5).AddPosition(new Vector2(1, 2), 1.7f);
+            Do("click StopRecording");
+            Recording(5).AddPosition(new Vector2(1, 2), 1.7f);
+            Application.Quit();
+            Assert.False(Engine.HasQuit);
+            Application.Quit();
+            Assert.True(Engine.HasQuit);
+        }
+        finally { StandaloneFileBrowser.Cancelled = false; }
+        Assert.Single(Reports());
     }
 }

@@ -85,7 +85,8 @@ namespace LorreNix.PlatformPackage
                 // Running mean that needs no stored sum. For example, a mean of (1,0) over 2
                 // samples plus (4,0) gives (1*2+4)/3 = (2,0).
                 centerOfGravity = (centerOfGravity * positions.Count + position) / (positions.Count + 1);
-                // min and max start at (0,0), so the amplitude range always includes the origin.
+                // min and max start at the first kept sample, so the amplitude is the sway's own range.
+                if (positions.Count == 0) min = max = position;
                 min.x = Mathf.Min(min.x, position.x);
                 min.y = Mathf.Min(min.y, position.y);
                 max.x = Mathf.Max(max.x, position.x);
@@ -120,8 +121,9 @@ namespace LorreNix.PlatformPackage
                 // not on the real frame timing.
                 float samplingFrequency = 75f;
                 // The FFT needs a power-of-two length. 100 samples give log2 100 = 6.64, which
-                // rounds up to 7, so 128 slots; slots past Count are filled with zero.
-                Complex[] complexData = new Complex[(int)Mathf.Pow(2, Mathf.CeilToInt(Mathf.Log(positions.Count, 2)))];
+                // rounds up to 7, so 128 slots; slots past Count are filled with zero. At least 2
+                // slots, so that a recording of 0 or 1 sample still has a bin on each side of 1..8 Hz.
+                Complex[] complexData = new Complex[Mathf.Max(2, (int)Mathf.Pow(2, Mathf.CeilToInt(Mathf.Log(positions.Count, 2))))];
                 for (int i = 0; i < complexData.Length; i++)
                 {
                     // The imaginary part holds the distance of the position from the origin.
@@ -333,7 +335,7 @@ namespace LorreNix.PlatformPackage
 
             /// <summary>
             /// 4.6 is close to the 2-degree-of-freedom chi-square value for 90%. The full axis is
-            /// 2*sqrt(4.6*variance) of the distances to the main line.
+            /// 2*sqrt(4.6*variance) of the signed distances to the main line.
             /// </summary>
             public static float GetEllipseWidth_ConfidenceRegion90(List<Vector2> data, float mainLine_slope, float mainLine_origin)
             {
@@ -517,14 +519,15 @@ namespace LorreNix.PlatformPackage
 
         /// <summary>
         /// The line y = slope*x + origin is rewritten as slope*x - y + origin = 0 for the
-        /// point-to-line distance formula.
+        /// point-to-line distance formula. The distance is signed (positive below the line), so
+        /// that its variance is the spread across the line.
         /// </summary>
         public static float DistanceToLine(Vector2 point, float slope, float origin)
         {
             float a = slope;
             float b = -1f;
             float c = origin;
-            return (Mathf.Abs(a * point.x + b * point.y + c)) / (Mathf.Sqrt(a * a + b * b));
+            return (a * point.x + b * point.y + c) / (Mathf.Sqrt(a * a + b * b));
         }
 
         /// <summary>

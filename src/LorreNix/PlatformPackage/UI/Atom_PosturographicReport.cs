@@ -37,8 +37,8 @@ namespace LorreNix.PlatformPackage.UI
 
         internal void ExportReport()
         {
-            // The flag is set before the dialog, so a cancelled dialog leaves it true and no
-            // export starts to clear it.
+            // The flag is set before the dialog and cleared again when it is cancelled, as no
+            // export then starts to clear it.
             _isExportationInProgress = true;
             var path = StandaloneFileBrowser.SaveFilePanel("Save report as...", "", "Report_" + DateTime.Now.ToString("yyyy_MM_dd - HH_mm_ss") + ".pdf", new[] { new ExtensionFilter("PDF", "pdf") });
 			// If a path was returned
@@ -48,6 +48,8 @@ namespace LorreNix.PlatformPackage.UI
                 // their pixels are read.
                 StartCoroutine(ExportingThread(path));
             }
+            else
+                _isExportationInProgress = false;
         }
 
         internal bool ExporationtInProgress()
@@ -64,6 +66,8 @@ namespace LorreNix.PlatformPackage.UI
             {
                 StartCoroutine(ExportingThread(path, true));
             }
+            else
+                _isExportationInProgress = false;
         }
 
         private IEnumerator ExportingThread(string pdfPath, bool quit = false)
@@ -101,6 +105,8 @@ namespace LorreNix.PlatformPackage.UI
             }).ToArray();
             // Save Pdf to file
             doc.createPDF(pdfPath);
+            foreach (var reportPage in reportPages)
+                Destroy(reportPage);
             Debug.Log("[Analysis] Exported as " + pdfPath);
             // Disable all report cameras
             foreach (var cam in reportCameras)
