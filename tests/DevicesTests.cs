@@ -191,6 +191,12 @@ public class DevicesTests : DeviceSession
         Assert.True(Shown("SubPanel_StaticVR") && !Shown("ConnectionIssueStaticVR"));
         Assert.True(Shown("MotionVRDisconnected") && Shown("MotionVRRetry") && !Shown("SubPanel_MotionVR"));
 
+        // A needed seat that is not running keeps the start button blocked.
+        MotionVR_Manager.Instance.usage = Usage.Needed;
+        Engine.Step();
+        Assert.True(Shown("StartBlocked") && !Shown("Start"));
+        MotionVR_Manager.Instance.usage = Usage.Optionnal;
+
         Do("click PlatformsOpenClose", "wait 0.3");
         Assert.Equal(0f, ((RectTransform)Engine.Find("PlatformPanel").transform).anchoredPosition.x);
 

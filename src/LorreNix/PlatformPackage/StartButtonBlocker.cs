@@ -29,7 +29,8 @@ namespace LorreNix.PlatformPackage {
             var motionVrVisible = Singleton<MotionVR_Manager>.Instance.usage == Usage.Disabled
             || Singleton<MotionVR_Manager>.Instance.usage == Usage.Needed
                                   && MotionVR_Manager.GetState() == State.Running
-            || MotionVR_Manager.GetState() != State.Initialization;
+            || Singleton<MotionVR_Manager>.Instance.usage != Usage.Needed
+                                  && MotionVR_Manager.GetState() != State.Initialization;
 
             // The first child is the blocking overlay and always shows the opposite of the button.
             transform.GetChild(0).gameObject.SetActive(motionVrVisible == false);

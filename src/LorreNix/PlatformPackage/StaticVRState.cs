@@ -30,6 +30,8 @@ namespace LorreNix.PlatformPackage
         protected Stopwatch timer;
 
         private List<ResearchThread> _threadsStarted = new List<ResearchThread>();
+        // The probes' callbacks change the list from their own threads: every use of it takes this lock.
+        private readonly object _threadsLock = new object();
 
         public override void Enter()
         {
@@ -67,6 +69,7 @@ namespace LorreNix.PlatformPackage
 
             var ports = SerialPort.GetPortNames();
 
+            lock (_threadsLock)
             foreach (var port in ports)
             {
                 // A port is skipped if a probe already runs on it or a plate already owns it. This
@@ -88,6 +91,7 @@ namespace LorreNix.PlatformPackage
                 Debug.Log("[StaticVR] Exit State_Research");
 
             // On arrète tous les threads de recherches
+            lock (_threadsLock)
             for (int i = _threadsStarted.Count - 1; i >= 0; i--)
             {
                 try
@@ -103,6 +107,7 @@ namespace LorreNix.PlatformPackage
             }
 
             // On vide la liste des threads (Port non NULL)
+            lock (_threadsLock)
             for (int i = _threadsStarted.Count - 1; i >= 0; i--)
             {
                 if (_threadsStarted[i] == null)
@@ -121,13 +126,15 @@ namespace LorreNix.PlatformPackage
         internal void StartReaserchThread(string portName)
         {
             var researchThread = new ResearchThread(portName, CallbackLeftPlatformFound, CallbackRightPlatformFound, CallbackInvalidDevice);
-            _threadsStarted.Add(researchThread);
+            lock (_threadsLock)
+                _threadsStarted.Add(researchThread);
             researchThread.Start();
         }
 
         internal void StopReaserchThread(string portName)
         {
-            StopReaserchThread(_threadsStarted.Find(x => x != null && x.GetPortName() == portName));
+            lock (_threadsLock)
+                StopReaserchThread(_threadsStarted.Find(x => x != null && x.GetPortName() == portName));
         }
 
         /// <summary>
@@ -143,6 +150,7 @@ namespace LorreNix.PlatformPackage
                     researchThread.StopThread();
 
                     // Remove from the list if it's already all here.
+                    lock (_threadsLock)
                     if (_threadsStarted.Contains(researchThread))
                     {
                         _threadsStarted.Remove(researchThread);
