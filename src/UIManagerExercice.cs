@@ -350,11 +350,11 @@ public class UIManagerExercice : MonoBehaviour
 
     /// <summary>
     /// The typed score is held to 0..10: "15" becomes "10" and "-2" becomes "0". An empty field
-    /// stays empty so it can be cleared.
+    /// stays empty so it can be cleared, and so does one that holds no number, such as a lone "-".
     /// </summary>
     public void ClampMark()
     {
-        MarkingInputfield.text = MarkingInputfield.text == "" ? "" : Mathf.Clamp(int.Parse(MarkingInputfield.text), 0, 10).ToString();
+        MarkingInputfield.text = int.TryParse(MarkingInputfield.text, out int mark) ? Mathf.Clamp(mark, 0, 10).ToString() : "";
     }
 
     /// <summary>

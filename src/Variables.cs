@@ -70,6 +70,7 @@ public class Variables : MonoBehaviour
         else
         {
             Destroy(this);
+            return;
         }
         DontDestroyOnLoad(this);
     }

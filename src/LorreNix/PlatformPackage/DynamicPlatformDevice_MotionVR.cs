@@ -118,8 +118,7 @@ namespace LorreNix.PlatformPackage
 
             try
             {
-                SendHexToMotionVRSerialPort(hexadecimalCommands.ToArray());
-                if (MotionVR_Manager.Verbose)
+                if (SendHexToMotionVRSerialPort(hexadecimalCommands.ToArray()) && MotionVR_Manager.Verbose)
                     Debug.Log("[MotionVR] Initialized with speed : " + speedCoefficient);
             }
             catch (Exception e)
@@ -191,10 +190,10 @@ namespace LorreNix.PlatformPackage
 
             try
             {
-                SendHexToMotionVRSerialPort(hexadecimalCommands.ToArray());
                 // The values are recorded only after the write succeeds; surge is always reported
                 // as 0.
-                MotionVR_Manager.SetSentLogicalModifiers(modifiers.Pitch, modifiers.Roll, modifiers.Heave, 0);
+                if (SendHexToMotionVRSerialPort(hexadecimalCommands.ToArray()))
+                    MotionVR_Manager.SetSentLogicalModifiers(modifiers.Pitch, modifiers.Roll, modifiers.Heave, 0);
             }
             catch (Exception e)
             {
@@ -253,7 +252,7 @@ namespace LorreNix.PlatformPackage
             try
             {
                 // A missing port is reported through the return value rather than an exception;
-                // the send methods above ignore that value.
+                // the send methods above log or record a command only when it was sent.
                 if (_serialPort == null)
                 {
                     Debug.LogError("Trying to send a message to a null serial port ! Ready : " + IsSerialPortReady());

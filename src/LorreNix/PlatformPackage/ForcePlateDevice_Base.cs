@@ -27,10 +27,10 @@ namespace LorreNix.PlatformPackage
             {
                 //x = Left = -1 Right = 1
                 float combinedCoGX =
-                    GetCogAxis(Mathf.InverseLerp(-1, 1, leftCoG.x), leftWeight, Mathf.InverseLerp(-1, 1, rightCoG.x), rightWeight, platformSize.x, platformSize.x + platformSpace.x);
+                    GetCogAxis(Mathf.InverseLerp(-1, 1, leftCoG.x), leftWeight, Mathf.InverseLerp(-1, 1, rightCoG.x), rightWeight, platformSize.x, platformSize.x + Mathf.Abs(platformSpace.x));
                 //y = Forward = -1 Rear = 1
                 float combinedCoGY =
-                    GetCogAxis(Mathf.InverseLerp(-1, 1, leftCoG.y), leftWeight, Mathf.InverseLerp(-1, 1, rightCoG.y), rightWeight, platformSize.y, platformSize.y + platformSpace.y);
+                    GetCogAxis(Mathf.InverseLerp(-1, 1, leftCoG.y), leftWeight, Mathf.InverseLerp(-1, 1, rightCoG.y), rightWeight, platformSize.y, platformSize.y + Mathf.Abs(platformSpace.y));
                 // Maps the combined 0..1 position back to -1..1.
                 return new Vector2(combinedCoGX-0.5f, combinedCoGY-0.5f) * 2;
             }
@@ -52,10 +52,10 @@ namespace LorreNix.PlatformPackage
 
             private float GetCogAxis(float leftDelta, float leftWeight, float rightDelta, float rightWeight, float size, float totalSpace)
             {
-                // Below 2 units of total weight the axis returns 0, which is the left edge of 0..1
-                // and becomes -1 after GetCoG rescales it.
+                // Below 2 units of total weight the axis returns 0.5, the middle of 0..1, which
+                // becomes 0 after GetCoG rescales it, as ComputeCoG gives the centre.
                 if (leftWeight+rightWeight < 2)
-                    return 0;
+                    return 0.5f;
                 float leftPercentage = (leftDelta * size) / totalSpace;
                 // The right plate occupies the far end of the span, for example size 0.5 with
                 // total 1.2 gives 0.583..1.0.

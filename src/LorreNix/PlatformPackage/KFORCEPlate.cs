@@ -295,9 +295,8 @@ namespace LorreNix.PlatformPackage
             public override void AddTickInformation(TickInformation tickInformation)
             {
                 _tickInformations.Add(tickInformation);
-                // Samples older than 60 s are dropped. Since one sample was just added, the list
-                // is never empty here.
-                while (_tickInformations[0].GetAge().TotalSeconds > 60)
+                // Samples older than 60 s are dropped, the one just added too when it is that old.
+                while (_tickInformations.Count > 0 && _tickInformations[0].GetAge().TotalSeconds > 60)
                     _tickInformations.RemoveAt(0);
             }
 
@@ -323,7 +322,8 @@ namespace LorreNix.PlatformPackage
                         weight += elementWeight;
                     }
                 }
-                return summedTickInformation / weight;
+                // With no sample younger than smoothnessDuration, nothing counts: an empty tick.
+                return weight > 0 ? summedTickInformation / weight : summedTickInformation;
             }
         }
 

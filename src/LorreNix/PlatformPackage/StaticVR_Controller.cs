@@ -58,9 +58,9 @@ namespace LorreNix.PlatformPackage
                 {
                     List<Vector2> vector2s = new List<Vector2>();
 
-                    // Extra first point at x = 0 keeps the plot anchored to the left edge before
-                    // ten seconds of data exist.
-                    vector2s.Add(new Vector2(0, values[0].Item2));
+                    // Extra first point at x = 0, at the oldest value's height, keeps the plot
+                    // anchored to the left edge before ten seconds of data exist.
+                    vector2s.Add(new Vector2(0, float.IsNaN(values[0].Item2) ? 0 : (values[0].Item2 / 2) + 0.5f));
 
                     foreach (var candidate in values)
                     {
