@@ -91,7 +91,8 @@ public abstract class DeviceSession : PlayerSession, IDisposable
         return d;
     }
 
-    // Frames in real time until done (the devices run on their own threads and clocks).
+    // Frames in real time until done (the devices run on their own threads and clocks), then one more
+    // frame: a device's state can change between two behaviours' Updates of the frame that showed it.
     protected static void Until(Func<bool> done, double seconds, string what)
     {
         for (var clock = Stopwatch.StartNew(); !done(); Thread.Sleep(10))
@@ -99,6 +100,7 @@ public abstract class DeviceSession : PlayerSession, IDisposable
             Assert.True(clock.Elapsed.TotalSeconds < seconds, what + " within " + seconds + " s");
             Engine.Step();
         }
+        Engine.Step();
     }
 }
 
