@@ -58,10 +58,6 @@ namespace LorreNix.PlatformPackage
                 {
                     List<Vector2> vector2s = new List<Vector2>();
 
-                    // Extra first point at x = 0, at the oldest value's height, keeps the plot
-                    // anchored to the left edge before ten seconds of data exist.
-                    vector2s.Add(new Vector2(0, float.IsNaN(values[0].Item2) ? 0 : (values[0].Item2 / 2) + 0.5f));
-
                     foreach (var candidate in values)
                     {
                         // Age maps right to left: a value 2.5 s old lands at x = 0.75.
@@ -71,6 +67,10 @@ namespace LorreNix.PlatformPackage
                         float y = (candidate.Item2 / 2) + 0.5f;
                         vector2s.Add(new Vector2(x, float.IsNaN(y) ? 0 : y));
                     }
+
+                    // Extra first point at x = 0, at the oldest point's height, keeps the plot
+                    // anchored to the left edge before ten seconds of data exist.
+                    vector2s.Insert(0, new Vector2(0, vector2s[0].y));
 
                     lineRenderer.Points = vector2s.ToArray();
                 }
