@@ -1,4 +1,4 @@
-// The platform package's objects (jobs 14, 15, 17, 18), as both scenes hold them. The managers, their
+// The platform package's objects, as both scenes hold them. The managers, their
 // devices in enum order (element 0 is NONE's, left empty) and StaticVR_Controller sit on the Variables
 // object, which keeps itself across scene loads: the seat is found and initialised on the menu, before
 // the start button shows, and goes on in the Exercice; a scene loaded again brings copies that destroy

@@ -1,4 +1,4 @@
-// The posturographic recording and its report (job 16) in the Exercice scene: Analysis_Manager, the
+// The posturographic recording and its report in the Exercice scene: Analysis_Manager, the
 // analysis block (Start and Stop buttons, recording feedback) on the exercise canvas, and the report
 // with its two A4 pages, each seen by a report camera drawing into its render texture.
 using LorreNix.PlatformPackage;

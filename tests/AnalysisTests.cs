@@ -13,7 +13,7 @@ using UnityEngine.SceneManagement;
 using UnityEngine.UI.Extensions;
 using Xunit;
 
-// Job 16 from the start over the plates stand-in, in real time; then its rules, with the positions
+// The posturographic recording from the start over the plates stand-in, in real time; then its rules, with the positions
 // handed to the recording.
 public class AnalysisTests : DeviceSession
 {
@@ -42,7 +42,7 @@ public class AnalysisTests : DeviceSession
     static string[] Reports() => Directory.GetFiles(".", "Report_*.pdf");
 
     [Fact]
-    public void Job16_RecordsTheCentreOfGravityOverThePlatesAndExportsTheReport()
+    public void RecordsTheCentreOfGravityOverThePlatesAndExportsTheReport()
     {
         // Both plates heavier at the front: (0, 0.5) of the 0.9 x 0.6 m pair, (0, 0.15) m.
         Start(DynamicPlatformDevice.NONE, ForcePlateDevice.KPAD, "15 15 5 5 15 15 5 5");

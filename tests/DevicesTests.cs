@@ -104,7 +104,8 @@ public abstract class DeviceSession : PlayerSession, IDisposable
     }
 }
 
-// The jobs 14, 15, 17 and 18 over the device stand-ins; then the seat's and the plates' rules.
+// The seat, the plates, their panels and the configuration over the device stand-ins; then the
+// seat's and the plates' rules.
 public class DevicesTests : DeviceSession
 {
     // The seat's last decoded command: the four cylinders (FFFF = 0.2 m), within 2 steps, CRC checked.
@@ -120,7 +121,7 @@ public class DevicesTests : DeviceSession
     static bool Near(Vector2 v, float x, float y) => Math.Abs(v.x - x) < 0.01f && Math.Abs(v.y - y) < 0.01f;
 
     [Fact]
-    public void Job14_SeatIsInitialisedDrivenFromEverySourceAndParkedAtQuit()
+    public void SeatIsInitialisedDrivenFromEverySourceAndParkedAtQuit()
     {
         // Both plates heavier at the front: centre of gravity (0, 0.5).
         Start(DynamicPlatformDevice.MotionVR, ForcePlateDevice.KPAD, "15 15 5 5 15 15 5 5");
@@ -160,7 +161,7 @@ public class DevicesTests : DeviceSession
     }
 
     [Fact]
-    public void Job15_PlatesAreFoundByNameWeighedLostFoundAgainAndClosedAtQuit()
+    public void PlatesAreFoundByNameWeighedLostFoundAgainAndClosedAtQuit()
     {
         // Left: 40 kg, centred; right: 60 kg, all on its right side, three quarters at the front.
         Start(DynamicPlatformDevice.NONE, ForcePlateDevice.KPAD, "10 10 10 10 0 45 0 15");
@@ -186,7 +187,7 @@ public class DevicesTests : DeviceSession
     }
 
     [Fact]
-    public void Job17_PanelsAndPopupsFollowTheDevices()
+    public void PanelsAndPopupsFollowTheDevices()
     {
         Start(DynamicPlatformDevice.MotionVRPlus, ForcePlateDevice.MotionVRPlates, "10 10 10 10 10 10 10 10");
         Until(() => Shown("StaticVRConnected"), 15, "plates shown connected");
@@ -219,7 +220,7 @@ public class DevicesTests : DeviceSession
     }
 
     [Fact]
-    public void Job18_ConfigurationIsReadAtStartDefaultWhenMissingAndSavedOnTare()
+    public void ConfigurationIsReadAtStartDefaultWhenMissingAndSavedOnTare()
     {
         Restart();
         Assert.Equal((ForcePlateDevice.NONE, DynamicPlatformDevice.NONE), (PlatformsConfiguration.Singleton.forcePlateDevice, PlatformsConfiguration.Singleton.dynamicPlatformDevice));
@@ -246,7 +247,7 @@ public class DevicesTests : DeviceSession
     [Fact]
     public void SeatRules_CrcCylinderLengthsClampsAndFactors()
     {
-        // CRC-16 XMODEM's check value (frames are checked by the seat stand-in in Job14).
+        // CRC-16 XMODEM's check value (the seat stand-in checks every frame in the seat test above).
         Assert.Equal("31C3", Call(typeof(DynamicPlatformDevice_MotionVR), null, "Get_CRC_16_CCITT_XMODEM", "31 32 33 34 35 36 37 38 39"));
 
         PlatformsConfiguration.Singleton = new PlatformsConfiguration { dynamicPlatformDevice = DynamicPlatformDevice.MotionVR };

@@ -3,7 +3,7 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-// The rules the jobs rest on, through the player's scenes.
+// The rules the menu and the exercise rest on, through the player's scenes.
 public class PlayerRulesTests : PlayerSession
 {
     [Fact]

@@ -52,11 +52,11 @@ public abstract class PlayerSession : IDisposable
     internal static Variables V => Variables.instance;
 }
 
-// The jobs 1 to 13 and 19, from the start as the player builds it.
+// The menu, the exercise and their controls, from the start as the player builds it.
 public class PlayerTests : PlayerSession
 {
     [Fact]
-    public void Job01_MenuSettingsAreStoredAndOrientationIsLockedForOptotree()
+    public void MenuSettingsAreStoredAndOrientationIsLockedForOptotree()
     {
         Do("toggle Barany on", "slider Speed -30", "slider Opacity 40", "toggle Audio off", "toggle Timed on", "slider Duration 600",
             "toggle Reversal on", "slider ReversalInterval 10", "dropdown OrientationPreset 1", "slider StripesFrequency 0.5",
@@ -78,7 +78,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job02_StartOpensTheExerciseWithTheMenuValues()
+    public void StartOpensTheExerciseWithTheMenuValues()
     {
         Do("toggle Optospace on", "slider Speed 35", "slider Opacity 60", "click Start");
         Assert.Equal("Exercice", SceneManager.GetActiveScene().name);
@@ -88,7 +88,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job03_TimedSessionCountsDownReversesAndClosesAtTheEnd()
+    public void TimedSessionCountsDownReversesAndClosesAtTheEnd()
     {
         Do("toggle Timed on", "slider Duration 30", "toggle Reversal on", "slider ReversalInterval 5", "click Start", "click Play", "wait 2");
         Assert.Equal(("28", "2"), (Text("Time"), Text("ElapsedTime")));
@@ -103,7 +103,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job04_EnvironmentTurnsAtTheSpeedInTheChosenOrientation()
+    public void EnvironmentTurnsAtTheSpeedInTheChosenOrientation()
     {
         Do("slider VerticalOrientation 20", "slider HorizontalOrientation 10", "slider Speed 30", "click Start");
         Assert.Equal(0f, (Engine.Find("Orientation").transform.eulerAngles - new Vector3(20, 0, 10)).magnitude, 3);
@@ -114,7 +114,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job05_KeysStickTriggersAndLasersActLive()
+    public void KeysStickTriggersAndLasersActLive()
     {
         Do("toggle Optospace on", "click Start");
         var head = Engine.Find("Head").transform;
@@ -141,7 +141,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job06_EachEnvironmentSetsItsObjectsSkyLightSoundAndFilter()
+    public void EachEnvironmentSetsItsObjectsSkyLightSoundAndFilter()
     {
         Do("slider StripesFrequency 0.4", "slider StarNumber 80", "slider StarSize 3", "slider Opacity 50");
         foreach (var (env, sky, clip, ambient) in new[] { ("Sphere", "SphereSky", "Music", 86), ("Barany", "SphereSky", "Music", 86), ("Optotree", "OptotreeSky", "Forest", 255),
@@ -168,7 +168,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job07_PlanetariumLightsAndRoomFollowTheExerciseControls()
+    public void PlanetariumLightsAndRoomFollowTheExerciseControls()
     {
         Do("toggle Planetarium on", "click Start");
         var lights = Get<PlanetariumLights>("PlanetariumLights");
@@ -189,7 +189,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job08_HeadLockParentsTheEnvironmentToTheCameraAndBack()
+    public void HeadLockParentsTheEnvironmentToTheCameraAndBack()
     {
         Do("click Start", "toggle HeadLock on");
         Assert.Equal("Head", Engine.Find("World").transform.parent.name);
@@ -203,7 +203,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job09_CloseReturnsToMenuOrWithTheLockAsksTheScoreAndQuits()
+    public void CloseReturnsToMenuOrWithTheLockAsksTheScoreAndQuits()
     {
         Do("click Start", "press Escape", "wait 0.05");
         Assert.Equal("Menu", SceneManager.GetActiveScene().name);
@@ -224,7 +224,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job10_InputFileWrittenFromTheMenuChoosesTheEnvironmentNextTime()
+    public void InputFileWrittenFromTheMenuChoosesTheEnvironmentNextTime()
     {
         Do("toggle Optostation on", "click RefreshInput");
         Assert.True(File.Exists("Input.json"));
@@ -238,7 +238,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job11_UpdateNoticeShowsOncePerVersion()
+    public void UpdateNoticeShowsOncePerVersion()
     {
         Assert.True(Shown("UpdateNotice"));
         Assert.True(File.Exists("1.0.0.lock"));
@@ -247,7 +247,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job12_WindowPlacementFailsHereIsLoggedAndTheMenuGoesOn()
+    public void WindowPlacementFailsHereIsLoggedAndTheMenuGoesOn()
     {
         var output = Console.Out;
         var log = new StringWriter();
@@ -260,7 +260,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job13_MirrorBallBuildsItsSpotsTurnsAndSwitchesRooms()
+    public void MirrorBallBuildsItsSpotsTurnsAndSwitchesRooms()
     {
         Do("click Start");
         var ball = Get<MirrorBall>("MirrorBall");
@@ -284,7 +284,7 @@ public class PlayerTests : PlayerSession
     }
 
     [Fact]
-    public void Job19_TextsFollowTheCurrentLanguage()
+    public void TextsFollowTheCurrentLanguage()
     {
         LocalizationManager.CurrentLanguage = "French";
         try
