@@ -33,7 +33,7 @@ namespace LorreNix.PlatformPackage
         /// </summary>
         protected virtual void Thread()
         {
-            if (Singleton<MotionVR_Manager>.Instance.usage == Usage.Disabled)
+            if (MotionVR_Manager.Instance.usage == Usage.Disabled)
                 return;
             if (MotionVR_Manager.Verbose)
                 Debug.Log("[MotionVR] Thread started !");

@@ -33,7 +33,7 @@ namespace LorreNix.PlatformPackage
         /// </summary>
         public State GetSurgeActuatorState()
         {
-            if (Singleton<MotionVR_Manager>.Instance.usage_surge == Usage.Disabled)
+            if (MotionVR_Manager.Instance.usage_surge == Usage.Disabled)
                 return State.Disabled;
             return GetState();
         }

@@ -27,7 +27,7 @@ namespace LorreNix.PlatformPackage
                 return new MotionVRState_Closure();
 
             //Only if it's optional, will close the program if there is an issue with serial port.
-            if (Singleton<MotionVR_Manager>.Instance.usage == Usage.Optionnal)
+            if (MotionVR_Manager.Instance.usage == Usage.Optionnal)
             {
                 // Only Optional usage gives up after 15 seconds; other usages keep searching
                 // forever.

@@ -26,10 +26,10 @@ namespace LorreNix.PlatformPackage {
 
         private void Update() {
             //start button will be visible only if MotionVR has been found and initialized (or if it is not needed)
-            var motionVrVisible = Singleton<MotionVR_Manager>.Instance.usage == Usage.Disabled
-            || Singleton<MotionVR_Manager>.Instance.usage == Usage.Needed
+            var motionVrVisible = MotionVR_Manager.Instance.usage == Usage.Disabled
+            || MotionVR_Manager.Instance.usage == Usage.Needed
                                   && MotionVR_Manager.GetState() == State.Running
-            || Singleton<MotionVR_Manager>.Instance.usage != Usage.Needed
+            || MotionVR_Manager.Instance.usage != Usage.Needed
                                   && MotionVR_Manager.GetState() != State.Initialization;
 
             // The first child is the blocking overlay and always shows the opposite of the button.

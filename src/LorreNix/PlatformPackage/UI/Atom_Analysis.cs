@@ -30,11 +30,11 @@ namespace LorreNix.PlatformPackage.UI
         // Update is called once per frame
         void Update()
         {
-            StartButton.gameObject.SetActive(!Singleton<Analysis_Manager>.Instance.recording);
-            StopButton.gameObject.SetActive(Singleton<Analysis_Manager>.Instance.recording);
+            StartButton.gameObject.SetActive(!Analysis_Manager.Instance.recording);
+            StopButton.gameObject.SetActive(Analysis_Manager.Instance.recording);
             // Blinks the recording indicator on a two-second cycle: hidden for the first half
             // second, shown for the remaining 1.5 s.
-            RecordingFeedback.SetActive(Singleton<Analysis_Manager>.Instance.recording && (Time.time % 2) > 0.5f);
+            RecordingFeedback.SetActive(Analysis_Manager.Instance.recording && (Time.time % 2) > 0.5f);
         }
 
         public void StartRecording()

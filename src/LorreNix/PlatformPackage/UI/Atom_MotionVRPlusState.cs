@@ -33,7 +33,7 @@ namespace LorreNix.PlatformPackage.UI
                 Searching.SetActive(motionVRPlus.GetSurgeActuatorState() == State.Searching || motionVRPlus.GetSurgeActuatorState() == State.ConnectionLost);
                 Disconnected.SetActive(!Connected.activeSelf && !Searching.activeSelf);
                 // Retry is offered only when surge is optional.
-                RetryButton.gameObject.SetActive(Singleton<MotionVR_Manager>.Instance.usage_surge == Usage.Optionnal);
+                RetryButton.gameObject.SetActive(MotionVR_Manager.Instance.usage_surge == Usage.Optionnal);
             }
         }
 

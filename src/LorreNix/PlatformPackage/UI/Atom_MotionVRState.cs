@@ -32,7 +32,7 @@ namespace LorreNix.PlatformPackage.UI
 			// Reads activeSelf just set above, so Disconnected covers every other state.
 			Disconnected.SetActive(!Connected.activeSelf && !Searching.activeSelf);
 			// Retry is offered only when the device is optional.
-			RetryButton.gameObject.SetActive(Singleton<MotionVR_Manager>.Instance.usage == Usage.Optionnal);
+			RetryButton.gameObject.SetActive(MotionVR_Manager.Instance.usage == Usage.Optionnal);
 		}
 
 		public void RestartResearch()

@@ -21,17 +21,17 @@ namespace LorreNix.PlatformPackage.UI
 
 		void Update()
 		{
-			SensitivityText.text = TranslateText.GetTranslation("Sensitivity: ", "Sensibilité : ") + (Singleton<StaticVR_Manager>.Instance.sensitivity * 100.0f).ToString("F2") + "%";
+			SensitivityText.text = TranslateText.GetTranslation("Sensitivity: ", "Sensibilité : ") + (StaticVR_Manager.Instance.sensitivity * 100.0f).ToString("F2") + "%";
 			// Writing the value back fires the listener, but the setter ignores values equal to
 			// the current sensitivity.
-			Sensitivity.value = Singleton<StaticVR_Manager>.Instance.sensitivity * 100.0f;
+			Sensitivity.value = StaticVR_Manager.Instance.sensitivity * 100.0f;
 		}
 
 		public void SetSensitivityValue(float value)
 		{
-			if (Singleton<StaticVR_Manager>.Instance.sensitivity != value)
+			if (StaticVR_Manager.Instance.sensitivity != value)
 			{
-				Singleton<StaticVR_Manager>.Instance.sensitivity = value;
+				StaticVR_Manager.Instance.sensitivity = value;
 			}
 		}
 	}

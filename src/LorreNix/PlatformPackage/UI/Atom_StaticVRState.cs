@@ -31,7 +31,7 @@ namespace LorreNix.PlatformPackage.UI
 			Searching.SetActive(StaticVR_Manager.GetState() == State.Searching || StaticVR_Manager.GetState() == State.ConnectionLost);
 			Disconnected.SetActive(!Connected.activeSelf && !Searching.activeSelf);
 			// Retry is offered only when the device is optional.
-			RetryButton.gameObject.SetActive(Singleton<StaticVR_Manager>.Instance.usage == Usage.Optionnal);
+			RetryButton.gameObject.SetActive(StaticVR_Manager.Instance.usage == Usage.Optionnal);
 		}
 
 		public void RestartResearch()

@@ -35,8 +35,8 @@ namespace LorreNix.PlatformPackage.UI
 				WeightLabel.text = (StaticVR_Manager.GetWeight()).ToString("F2") + " kg";
 
 			if (TareIssue) TareIssue.SetActive(StaticVR_Manager.GetState() == State.Running && StaticVR_Manager.InconsistantWeight());
-			if (ConnectionIssueStaticVR) ConnectionIssueStaticVR.SetActive(Singleton<StaticVR_Manager>.Instance.usage == Usage.Needed && !StaticVR_Manager.IsFound());
-			if (ConnectionIssueMotionVR) ConnectionIssueMotionVR.SetActive(Singleton<MotionVR_Manager>.Instance.usage == Usage.Needed && !MotionVR_Manager.IsFound());
+			if (ConnectionIssueStaticVR) ConnectionIssueStaticVR.SetActive(StaticVR_Manager.Instance.usage == Usage.Needed && !StaticVR_Manager.IsFound());
+			if (ConnectionIssueMotionVR) ConnectionIssueMotionVR.SetActive(MotionVR_Manager.Instance.usage == Usage.Needed && !MotionVR_Manager.IsFound());
 			// This popup is kept hidden at all times.
 			if (ConnectionIssueMotionVRPlus) ConnectionIssueMotionVRPlus.SetActive(false);
 			if (EmergencyStop) EmergencyStop.SetActive(MotionVR_Manager.IsEmergencyStop());

@@ -79,13 +79,13 @@ namespace LorreNix.PlatformPackage.UI
 
 		void Update()
 		{
-			bool showStaticVRBlock = Singleton<StaticVR_Manager>.Instance.usage != Usage.Never;
+			bool showStaticVRBlock = StaticVR_Manager.Instance.usage != Usage.Never;
 			bool showStaticVRSubPanel = showStaticVRBlock && (StaticVR_Manager.IsFound() || StaticVR_Manager.GetState() == State.Searching);
 			
-			bool showMotionVRBlock = Singleton<MotionVR_Manager>.Instance.usage != Usage.Never;
+			bool showMotionVRBlock = MotionVR_Manager.Instance.usage != Usage.Never;
 			bool showMotionVRSubPanel = showMotionVRBlock && (MotionVR_Manager.IsFound() || MotionVR_Manager.GetState() == State.Searching);
 
-			bool showMotionVRPlusBlock = Singleton<MotionVR_Manager>.Instance.usage_surge != Usage.Never;
+			bool showMotionVRPlusBlock = MotionVR_Manager.Instance.usage_surge != Usage.Never;
 
 			bool showAnalysisBlock = true;
 			// The analysis sub-panel appears only while a device is found or being searched for.
