@@ -1,10 +1,8 @@
 namespace LorreNix.PlatformPackage
 {
     /// <summary>
-    /// States a device reports, as the ids of its state machine. StaticVRState subclasses return
-    /// these numbers directly (research 2, running 4, connection lost 5, closure 6), so they must
-    /// not move. The seat's research reports Connect, which is the same state as Searching, so the
-    /// panels show it as searching.
+    /// States a device reports, as the ids of its state machine. The seat's research reports
+    /// Connect, which is the same state as Searching, so the panels show it as searching.
     /// </summary>
     public enum State
     {

@@ -119,7 +119,7 @@ namespace LorreNix.PlatformPackage
 
         public override int GetStateID()
         {
-            return 2;
+            return (int)State.Searching;
         }
 
 
@@ -414,7 +414,7 @@ namespace LorreNix.PlatformPackage
 
         public override int GetStateID()
         {
-            return 4;
+            return (int)State.Running;
         }
     }
 
@@ -432,7 +432,7 @@ namespace LorreNix.PlatformPackage
 
         public override int GetStateID()
         {
-            return 5; ;
+            return (int)State.ConnectionLost;
         }
     }
 
@@ -480,7 +480,7 @@ namespace LorreNix.PlatformPackage
         }
         public override int GetStateID()
         {
-            return 6;
+            return (int)State.Closing;
         }
     }
 
