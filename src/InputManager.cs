@@ -25,9 +25,9 @@ public class InputManager : MonoBehaviour
 
     private void Start()
     {
-        // Expects Environments[3] to have a child with a child of its own, which is the nebula
-        // toggled below. Target is the camera's first child.
-        NebulaOpstospace = EnvironmentManager.instance.Environments[3].transform.GetChild(0).GetChild(0).gameObject;
+        // Expects the Optospace environment to have a child with a child of its own, which is the
+        // nebula toggled below. Target is the camera's first child.
+        NebulaOpstospace = EnvironmentManager.instance.Environments[(int)Variables.Environment.Optospace].transform.GetChild(0).GetChild(0).gameObject;
         Target = Camera.main.transform.GetChild(0).gameObject;
         targetLock = false;
         // Optotree is reset to a neutral view, and the orientation controls below skip it, so its
