@@ -21,13 +21,13 @@ public class InputManager : MonoBehaviour
     private Vector2 controllerRightJoystick;
     private bool targetLock;
     private bool nebulaLock;
-    private GameObject NebulaOpstospace;
+    private GameObject NebulaOptospace;
 
     private void Start()
     {
         // Expects the Optospace environment to have a child with a child of its own, which is the
         // nebula toggled below. Target is the camera's first child.
-        NebulaOpstospace = EnvironmentManager.instance.Environments[(int)Variables.Environment.Optospace].transform.GetChild(0).GetChild(0).gameObject;
+        NebulaOptospace = EnvironmentManager.instance.Environments[(int)Variables.Environment.Optospace].transform.GetChild(0).GetChild(0).gameObject;
         Target = Camera.main.transform.GetChild(0).gameObject;
         targetLock = false;
         // Optotree is reset to a neutral view, and the orientation controls below skip it, so its
@@ -185,11 +185,11 @@ public class InputManager : MonoBehaviour
             // environment.
             if (Input.GetKeyDown(KeyCode.W) && Variables.instance.CurrentEnvironment == Variables.Environment.Optospace)
             {
-                NebulaOpstospace.SetActive(!NebulaOpstospace.activeSelf);
+                NebulaOptospace.SetActive(!NebulaOptospace.activeSelf);
             }
             if (Input.GetAxis("TriggerLeft") == 1 && !nebulaLock)
             {
-                NebulaOpstospace.SetActive(!NebulaOpstospace.activeSelf);
+                NebulaOptospace.SetActive(!NebulaOptospace.activeSelf);
                 nebulaLock = true;
             }
             else if (Input.GetAxis("TriggerLeft") == 0 && nebulaLock)

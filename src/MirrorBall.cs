@@ -65,12 +65,12 @@ public class MirrorBall : MonoBehaviour
     }
 
     /// <summary>
-    /// _ray is scaled by 100 before use, so 0.5 gives a uniform scale of 50 on the dome.
+    /// _radius is scaled by 100 before use, so 0.5 gives a uniform scale of 50 on the dome.
     /// </summary>
-    public void ModifySphereEnvironment(float _ray)
+    public void ModifySphereEnvironment(float _radius)
     {
-        _ray *= 100.0f;
-        m_sphere_environment.localScale = new Vector3(_ray, _ray, _ray);
+        _radius *= 100.0f;
+        m_sphere_environment.localScale = new Vector3(_radius, _radius, _radius);
     }
 
     /// <summary>
@@ -181,17 +181,17 @@ public class MirrorBall : MonoBehaviour
         m_angle = factor;
         m_slider_angle.value = factor;
 
-        float m_ray_sphere = m_diameter * 0.5f;
+        float sphere_radius = m_diameter * 0.5f;
 
         // Walks both angles in whole steps of m_angle across a full turn.
-        for(float thetha = 0; thetha < 2.0f * Mathf.PI; thetha += m_angle * Mathf.Deg2Rad)
+        for(float theta = 0; theta < 2.0f * Mathf.PI; theta += m_angle * Mathf.Deg2Rad)
         {
             for (float phi = 0; phi < 2.0f * Mathf.PI; phi += m_angle * Mathf.Deg2Rad)
             {
                 bool check = false;
-                Vector3 point_sphere = new Vector3(m_ray_sphere / 2.0f * (Mathf.Cos(phi) + Mathf.Cos(thetha)) + m_ball.position.x,
-                                    m_ray_sphere / 2.0f * (Mathf.Sin(phi) + Mathf.Sin(thetha)) + m_ball.position.y,
-                                    m_ray_sphere * Mathf.Sin((phi - thetha)/2.0f) + m_ball.position.z
+                Vector3 point_sphere = new Vector3(sphere_radius / 2.0f * (Mathf.Cos(phi) + Mathf.Cos(theta)) + m_ball.position.x,
+                                    sphere_radius / 2.0f * (Mathf.Sin(phi) + Mathf.Sin(theta)) + m_ball.position.y,
+                                    sphere_radius * Mathf.Sin((phi - theta)/2.0f) + m_ball.position.z
                                     );
 
 
@@ -253,12 +253,12 @@ public class MirrorBall : MonoBehaviour
         m_slider_angle.value = factor;
 
 
-        float m_ray_sphere = m_diameter * 0.5f;
+        float sphere_radius = m_diameter * 0.5f;
         bool on_off = false;
 
         // Steps are twice the angle, so an angle of 10 places lights every 20 degrees on each
         // axis.
-        for (float thetha = 0; thetha < 2.0f * Mathf.PI; thetha += (m_angle * 2) * Mathf.Deg2Rad)
+        for (float theta = 0; theta < 2.0f * Mathf.PI; theta += (m_angle * 2) * Mathf.Deg2Rad)
         {
             // phi also runs a full turn, so points repeat on the far side; the distance check
             // below keeps only one light for each.
@@ -266,9 +266,9 @@ public class MirrorBall : MonoBehaviour
             {
                 bool check = false;
                 // Standard spherical coordinates around the ball, radius half of m_diameter.
-                Vector3 point_sphere = new Vector3(m_ray_sphere * Mathf.Cos(thetha) * Mathf.Sin(phi) + m_ball.position.x,
-                                    m_ray_sphere * Mathf.Sin(thetha) * Mathf.Sin(phi) + m_ball.position.y,
-                                    m_ray_sphere * Mathf.Cos(phi) + m_ball.position.z
+                Vector3 point_sphere = new Vector3(sphere_radius * Mathf.Cos(theta) * Mathf.Sin(phi) + m_ball.position.x,
+                                    sphere_radius * Mathf.Sin(theta) * Mathf.Sin(phi) + m_ball.position.y,
+                                    sphere_radius * Mathf.Cos(phi) + m_ball.position.z
                                     );
 
 

@@ -77,17 +77,17 @@ public class PlanetariumLights : MonoBehaviour
 
         Variables.instance.LightGapsAngle = factor;
 
-        float m_ray_sphere = m_diameter * 0.5f;
+        float sphere_radius = m_diameter * 0.5f;
         bool on_off = false;
 
-        for (float thetha = 0; thetha < 2.0f * Mathf.PI; thetha += (Variables.instance.LightGapsAngle * 2) * Mathf.Deg2Rad)
+        for (float theta = 0; theta < 2.0f * Mathf.PI; theta += (Variables.instance.LightGapsAngle * 2) * Mathf.Deg2Rad)
         {
             for (float phi = 0; phi < 2.0f * Mathf.PI; phi += (Variables.instance.LightGapsAngle * 2) * Mathf.Deg2Rad)
             {
                 bool check = false;
-                Vector3 point_sphere = new Vector3(m_ray_sphere * Mathf.Cos(thetha) * Mathf.Sin(phi) + transform.position.x,
-                                    m_ray_sphere * Mathf.Sin(thetha) * Mathf.Sin(phi) + transform.position.y,
-                                    m_ray_sphere * Mathf.Cos(phi) + transform.position.z
+                Vector3 point_sphere = new Vector3(sphere_radius * Mathf.Cos(theta) * Mathf.Sin(phi) + transform.position.x,
+                                    sphere_radius * Mathf.Sin(theta) * Mathf.Sin(phi) + transform.position.y,
+                                    sphere_radius * Mathf.Cos(phi) + transform.position.z
                                     );
 
 

@@ -266,12 +266,12 @@ namespace LorreNix.PlatformPackage
 
                 // Asin returns NaN when its argument exceeds 1. In that case the calculation is
                 // retried with a fixed divisor, and "undefined" is returned if it still fails.
-                float anglularSpeed = Mathf.Asin(Mathf.Abs(speed / 1000f) / (headsetHeight * 0.5527F)) * Mathf.Rad2Deg;
-                if (float.IsNaN(anglularSpeed))
-                    anglularSpeed = Mathf.Asin(Mathf.Abs(speed / 1000f) / 0.99485993f) * Mathf.Rad2Deg;
-                if (float.IsNaN(anglularSpeed))
+                float angularSpeed = Mathf.Asin(Mathf.Abs(speed / 1000f) / (headsetHeight * 0.5527F)) * Mathf.Rad2Deg;
+                if (float.IsNaN(angularSpeed))
+                    angularSpeed = Mathf.Asin(Mathf.Abs(speed / 1000f) / 0.99485993f) * Mathf.Rad2Deg;
+                if (float.IsNaN(angularSpeed))
                     return "undefined";
-                return anglularSpeed.ToString("F2");
+                return angularSpeed.ToString("F2");
             }
 
             internal string GetFrequency()
@@ -417,10 +417,10 @@ namespace LorreNix.PlatformPackage
         /// </summary>
         private bool WantsToQuit()
         {
-            if (recording || (Instance.posturographicReport != null && Instance.posturographicReport.ExporationtInProgress()))
+            if (recording || (Instance.posturographicReport != null && Instance.posturographicReport.ExportationInProgress()))
             {
                 recording = false;
-                if (Instance.posturographicReport != null && !Instance.posturographicReport.ExporationtInProgress())
+                if (Instance.posturographicReport != null && !Instance.posturographicReport.ExportationInProgress())
                 {
                     Instance.posturographicReport.ExportReportAndQuit();
                 }
@@ -545,9 +545,9 @@ namespace LorreNix.PlatformPackage
             return v;
         }
 
-        public static Vector2 RotateToward(Vector2 x, Vector2 ellispeCenter, float rad)
+        public static Vector2 RotateToward(Vector2 x, Vector2 ellipseCenter, float rad)
         {
-            return Rotate(x - ellispeCenter, rad) + ellispeCenter;
+            return Rotate(x - ellipseCenter, rad) + ellipseCenter;
         }
 
         /// <summary>
@@ -556,14 +556,14 @@ namespace LorreNix.PlatformPackage
         /// </summary>
         public static Ellipse GetConfidenceEllipse(List<Vector2> data)
         {
-            Vector2 ellispeCenter = Average(data);
+            Vector2 ellipseCenter = Average(data);
 
             float mainLine_slope, mainLine_origin;
             GetLinearRegression(data, out mainLine_slope, out mainLine_origin);
             float mainTilt = GetLineTilt(mainLine_slope);
 
             float secondTilt_slope, secondTilt_origin;
-            GetLinearRegression(data.Select(x => RotateToward(x, ellispeCenter, Mathf.PI / 2f)).ToList(), out secondTilt_slope, out secondTilt_origin);
+            GetLinearRegression(data.Select(x => RotateToward(x, ellipseCenter, Mathf.PI / 2f)).ToList(), out secondTilt_slope, out secondTilt_origin);
 
             // If the rotated fit is within 30° of horizontal, the original cloud is near vertical.
             // In that case the perpendicular of the rotated slope is used, with the line passed
@@ -571,13 +571,13 @@ namespace LorreNix.PlatformPackage
             if (Mathf.Abs(GetLineTilt(secondTilt_slope)) < 30f * Mathf.Deg2Rad)
             {
                 mainLine_slope = -1f / secondTilt_slope;
-                mainLine_origin = ellispeCenter.y - mainLine_slope * ellispeCenter.x;
+                mainLine_origin = ellipseCenter.y - mainLine_slope * ellipseCenter.x;
                 mainTilt = GetLineTilt(mainLine_slope);
             }
 
-            float length = Ellipse.GetEllipseLength_ConfidenceRegion90(data, mainLine_slope, mainLine_origin, ellispeCenter);
+            float length = Ellipse.GetEllipseLength_ConfidenceRegion90(data, mainLine_slope, mainLine_origin, ellipseCenter);
             float width = Ellipse.GetEllipseWidth_ConfidenceRegion90(data, mainLine_slope, mainLine_origin);
-            return new Ellipse(ellispeCenter, length, width, mainTilt);
+            return new Ellipse(ellipseCenter, length, width, mainTilt);
         }
 
     }

@@ -205,14 +205,14 @@ namespace LorreNix.PlatformPackage
         /// Bypasses geometry and factors; the four values are clamped to 512..0xFC01, so zeros end
         /// up as 512.
         /// </summary>
-        internal void SendRawDataToMotionVR(int[] cylinderLogicialValues)
+        internal void SendRawDataToMotionVR(int[] cylinderLogicalValues)
         {
             //Se référer au manuel Motion VR-PMS-1000-manuel-V3.1.pdf
             //Convert values to string hexadecimal values
             string[] values = new string[4];
             for (int i = 0; i < 4; i++)
             {
-                values[i] = Mathf.Clamp(cylinderLogicialValues[i], 512, 0xFC01).ToString("X4");
+                values[i] = Mathf.Clamp(cylinderLogicalValues[i], 512, 0xFC01).ToString("X4");
             }
 
             //Step 3 : Construct the command

@@ -78,7 +78,7 @@ namespace LorreNix.PlatformPackage
                     && forcePlateDevice?.GetLeftPlatform()?.GetSerialPort()?.PortName != port
                     && forcePlateDevice?.GetRightPlatform()?.GetSerialPort()?.PortName != port)
                 {
-                    StartReaserchThread(port);
+                    StartResearchThread(port);
                 }
             }
 
@@ -98,7 +98,7 @@ namespace LorreNix.PlatformPackage
                 {
                     if (_threadsStarted[i] != null)
                     {
-                        StopReaserchThread(_threadsStarted[i]);
+                        StopResearchThread(_threadsStarted[i]);
                     }
                 }
                 catch (Exception)
@@ -123,7 +123,7 @@ namespace LorreNix.PlatformPackage
         }
 
 
-        internal void StartReaserchThread(string portName)
+        internal void StartResearchThread(string portName)
         {
             var researchThread = new ResearchThread(portName, CallbackLeftPlatformFound, CallbackRightPlatformFound, CallbackInvalidDevice);
             lock (_threadsLock)
@@ -131,17 +131,17 @@ namespace LorreNix.PlatformPackage
             researchThread.Start();
         }
 
-        internal void StopReaserchThread(string portName)
+        internal void StopResearchThread(string portName)
         {
             lock (_threadsLock)
-                StopReaserchThread(_threadsStarted.Find(x => x != null && x.GetPortName() == portName));
+                StopResearchThread(_threadsStarted.Find(x => x != null && x.GetPortName() == portName));
         }
 
         /// <summary>
         /// Aborts the thread first and then drops it from the list. Callbacks arrive on the probe
         /// thread, so a failure here is logged instead of being thrown.
         /// </summary>
-        internal void StopReaserchThread(ResearchThread researchThread)
+        internal void StopResearchThread(ResearchThread researchThread)
         {
             try
             {
@@ -168,7 +168,7 @@ namespace LorreNix.PlatformPackage
             if (serialPort != null && serialPort.IsOpen)
                 serialPort.Close();
 
-            StopReaserchThread(portName);
+            StopResearchThread(portName);
         }
         /// <summary>
         /// Hands the still-open port to the device before the probe is stopped. The probe's own
@@ -177,13 +177,13 @@ namespace LorreNix.PlatformPackage
         internal void CallbackLeftPlatformFound(SerialPort serialPort)
         {
             (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates).InitializeLeftPlatform(serialPort);
-            StopReaserchThread(serialPort.PortName);
+            StopResearchThread(serialPort.PortName);
         }
 
         internal void CallbackRightPlatformFound(SerialPort serialPort)
         {
             (StaticVR_Manager.CurrentForcePlateDevice as ForcePlateDevice_KFORCEPlates).InitializeRightPlatform(serialPort);
-            StopReaserchThread(serialPort.PortName);
+            StopResearchThread(serialPort.PortName);
         }
 
         public class ResearchThread

@@ -52,7 +52,7 @@ namespace LorreNix.PlatformPackage.UI
                 _isExportationInProgress = false;
         }
 
-        internal bool ExporationtInProgress()
+        internal bool ExportationInProgress()
         {
             return _isExportationInProgress;
         }
@@ -112,7 +112,7 @@ namespace LorreNix.PlatformPackage.UI
             foreach (var cam in reportCameras)
                 cam.enabled = false;
 
-            // Cleared before the quit delay, so callers polling ExporationtInProgress see the
+            // Cleared before the quit delay, so callers polling ExportationInProgress see the
             // export finished while the app waits.
             _isExportationInProgress = false;
             if (quit)
