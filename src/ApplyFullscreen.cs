@@ -27,7 +27,7 @@ public class ApplyFullscreen : MonoBehaviour
 
     private void Start()
     {
-        int activewid1 = GetActiveWindow();
+        int activeWindow = GetActiveWindow();
         
 
         int w = Screen.width;
@@ -36,8 +36,8 @@ public class ApplyFullscreen : MonoBehaviour
         // Switches to windowed mode at the current screen size, then moves the active window to
         // the top-left corner at that size before showing it.
         Screen.SetResolution(w, h, false);
-        MoveWindow(activewid1, 0, 0, w, h, 1); // move active window and resize    
-        ShowWindowAsync(activewid1, 3);
+        MoveWindow(activeWindow, 0, 0, w, h, 1); // move active window and resize    
+        ShowWindowAsync(activeWindow, 3);
     }
 
     #region attributes

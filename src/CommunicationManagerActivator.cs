@@ -109,11 +109,11 @@ public class CommunicationManagerActivator : MonoBehaviour
     {
         // Creates a new "tmp_text" GameObject in the scene on every call to hold the Text that
         // carries the value.
-        GameObject r = new GameObject
+        GameObject textObject = new GameObject
         {
             name = "tmp_text"
         };
-        Text textComponent = r.AddComponent<UnityEngine.UI.Text>();
+        Text textComponent = textObject.AddComponent<UnityEngine.UI.Text>();
         textComponent.text = newParameter;
         DictionaryStringString dictionaryStringString = new DictionaryStringString();
         ParameterStatusType parameterStatusType = 0;

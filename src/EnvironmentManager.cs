@@ -55,11 +55,11 @@ public class EnvironmentManager : MonoBehaviour
         if (Variables.instance.CurrentEnvironment == Variables.Environment.Optospace)
         {
             //SET THE CORRECT SIZE AND AMOUNT OF STARS
-            ParticleSystem.MainModule ma = OptospaceStars.main;
+            ParticleSystem.MainModule starsMain = OptospaceStars.main;
             // Start size affects only particles emitted from now on. maxParticles caps how many
             // stars exist at once.
-            ma.startSize = Variables.instance.StarSize;
-            ma.maxParticles = Variables.instance.StarNumber;
+            starsMain.startSize = Variables.instance.StarSize;
+            starsMain.maxParticles = Variables.instance.StarNumber;
         }
 
 

@@ -109,9 +109,9 @@ namespace LorreNix.PlatformPackage
                 // Each ratio is mapped from 0..1 to -1..1. For example, Right = 30 of a total of
                 // 60 gives 0.5 * 2 - 1 = 0, and all weight on the right gives 1. x comes from the
                 // Right share and y from the Front share.
-                float frontBack = tickInformation.GetWeight(PlatformWeightFlag.Right) / tickInformation.GetTotalWeight();
-                float rightLeft = tickInformation.GetWeight(PlatformWeightFlag.Front) / tickInformation.GetTotalWeight();
-                return new Vector2(frontBack, rightLeft) * 2f - Vector2.one;
+                float leftRight = tickInformation.GetWeight(PlatformWeightFlag.Right) / tickInformation.GetTotalWeight();
+                float frontBack = tickInformation.GetWeight(PlatformWeightFlag.Front) / tickInformation.GetTotalWeight();
+                return new Vector2(leftRight, frontBack) * 2f - Vector2.one;
             }
         }
         internal Vector2 GetCoG(DateTime date)
@@ -125,9 +125,9 @@ namespace LorreNix.PlatformPackage
                 return Vector2.zero;
             else
             {
-                float frontBack = tickInformation.GetWeight(PlatformWeightFlag.Right) / tickInformation.GetTotalWeight();
-                float rightLeft = tickInformation.GetWeight(PlatformWeightFlag.Front) / tickInformation.GetTotalWeight();
-                return new Vector2(frontBack, rightLeft) * 2f - Vector2.one;
+                float leftRight = tickInformation.GetWeight(PlatformWeightFlag.Right) / tickInformation.GetTotalWeight();
+                float frontBack = tickInformation.GetWeight(PlatformWeightFlag.Front) / tickInformation.GetTotalWeight();
+                return new Vector2(leftRight, frontBack) * 2f - Vector2.one;
             }
         }
         /// <summary>

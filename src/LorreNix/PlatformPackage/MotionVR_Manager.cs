@@ -436,8 +436,8 @@ namespace LorreNix.PlatformPackage
         /// </summary>
         internal static LogicalModifiers GetModifiersFromStaticVR()
         {
-            Vector2 vector2 = StaticVR_Manager.ClampCoG(StaticVR_Manager.GetCoG());
-            return new LogicalModifiers(vector2.y, vector2.x, 0f, 0f);
+            Vector2 cog = StaticVR_Manager.ClampCoG(StaticVR_Manager.GetCoG());
+            return new LogicalModifiers(cog.y, cog.x, 0f, 0f);
         }
 
         /// <summary>

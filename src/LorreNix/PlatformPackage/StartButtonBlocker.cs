@@ -12,12 +12,12 @@ namespace LorreNix.PlatformPackage {
         private void Start() {
             if (startButton) {
                 RectTransform rectTransform = gameObject.GetComponent<RectTransform>();
-                RectTransform lemon = startButton.GetComponent<RectTransform>();
+                RectTransform startButtonRect = startButton.GetComponent<RectTransform>();
 
-                rectTransform.anchorMin = lemon.anchorMin;
-                rectTransform.anchorMax = lemon.anchorMax;
-                rectTransform.anchoredPosition = lemon.anchoredPosition;
-                rectTransform.sizeDelta = lemon.sizeDelta;
+                rectTransform.anchorMin = startButtonRect.anchorMin;
+                rectTransform.anchorMax = startButtonRect.anchorMax;
+                rectTransform.anchoredPosition = startButtonRect.anchoredPosition;
+                rectTransform.sizeDelta = startButtonRect.sizeDelta;
             }
 
             // Runs once at start so visibility is right on the first frame.

@@ -23,9 +23,9 @@ namespace LorreNix.PlatformPackage
             StaticVR_Manager.Tare();
         }
 
-        private Vector2 ClampedAnchor(Vector2 vector2)
+        private Vector2 ClampedAnchor(Vector2 anchor)
         {
-            return new Vector2(Mathf.Clamp01(vector2.x), Mathf.Clamp01(vector2.y));
+            return new Vector2(Mathf.Clamp01(anchor.x), Mathf.Clamp01(anchor.y));
         }
 
         /// <summary>
@@ -56,7 +56,7 @@ namespace LorreNix.PlatformPackage
                 }
                 else
                 {
-                    List<Vector2> vector2s = new List<Vector2>();
+                    List<Vector2> points = new List<Vector2>();
 
                     foreach (var candidate in values)
                     {
@@ -65,14 +65,14 @@ namespace LorreNix.PlatformPackage
                         // Maps a value range of [-1, 1] onto [0, 1]; 0.4 gives y = 0.7. NaN is
                         // drawn at the bottom.
                         float y = (candidate.Item2 / 2) + 0.5f;
-                        vector2s.Add(new Vector2(x, float.IsNaN(y) ? 0 : y));
+                        points.Add(new Vector2(x, float.IsNaN(y) ? 0 : y));
                     }
 
                     // Extra first point at x = 0, at the oldest point's height, keeps the plot
                     // anchored to the left edge before ten seconds of data exist.
-                    vector2s.Insert(0, new Vector2(0, vector2s[0].y));
+                    points.Insert(0, new Vector2(0, points[0].y));
 
-                    lineRenderer.Points = vector2s.ToArray();
+                    lineRenderer.Points = points.ToArray();
                 }
             }
         }
