@@ -113,7 +113,7 @@ public class CommunicationManagerActivator : MonoBehaviour
         {
             name = "tmp_text"
         };
-        Text textComponent = textObject.AddComponent<UnityEngine.UI.Text>();
+        Text textComponent = textObject.AddComponent<Text>();
         textComponent.text = newParameter;
         DictionaryStringString dictionaryStringString = new DictionaryStringString();
         ParameterStatusType parameterStatusType = 0;
@@ -122,7 +122,7 @@ public class CommunicationManagerActivator : MonoBehaviour
         string parameterUIImagesPath = "";
         string parameterUIValuesSettings = "";
         // The Text sits in slot 1 to match the TEXT component type; the other slots stay null.
-        System.Collections.Generic.List<UnityEngine.Object> uicomponents = new System.Collections.Generic.List<UnityEngine.Object>
+        List<UnityEngine.Object> uicomponents = new List<UnityEngine.Object>
         {
             null,
             textComponent,

@@ -429,7 +429,7 @@ public class MirrorBall : MonoBehaviour
     public void FrontWall(float _value)
     {
         // Find depends on the child names Front, Right and Left under the cube environment.
-        Transform wall = m_cube_environment.Find("Front").transform;
+        Transform wall = m_cube_environment.Find("Front");
         Vector3 pos = wall.position;
         pos.z = _value;
 
@@ -438,7 +438,7 @@ public class MirrorBall : MonoBehaviour
 
     public void RightWall(float _value)
     {
-        Transform wall = m_cube_environment.Find("Right").transform;
+        Transform wall = m_cube_environment.Find("Right");
         Vector3 pos = wall.position;
         pos.x = _value;
 
@@ -447,7 +447,7 @@ public class MirrorBall : MonoBehaviour
 
     public void LeftWall(float _value)
     {
-        Transform wall = m_cube_environment.Find("Left").transform;
+        Transform wall = m_cube_environment.Find("Left");
         Vector3 pos = wall.position;
         // The left wall is moved to the negated value so one slider spreads both side walls
         // symmetrically.

@@ -170,7 +170,7 @@ namespace LorreNix.PlatformPackage
                     analysisResult.maximalMagnitude = Mathf.Ceil(analysisResult.maximalMagnitude);
                 }
 
-                confidenceEllipse = GetConfidenceEllipse(positions.Select(x => x).ToList());
+                confidenceEllipse = GetConfidenceEllipse(positions.ToList());
             }
 
             /// <summary>

@@ -51,7 +51,7 @@ namespace LorreNix.PlatformPackage
                 {
                     // Each pass is padded to about 11 ms (20 / 1.8), roughly 90 passes per second;
                     // a pass that takes longer is not padded.
-                    System.Threading.Thread.Sleep((int)Mathf.RoundToInt(20f / 1.8f - sw.ElapsedMilliseconds));
+                    System.Threading.Thread.Sleep(Mathf.RoundToInt(20f / 1.8f - sw.ElapsedMilliseconds));
                 }
                 sw.Restart();
             }
@@ -147,15 +147,11 @@ namespace LorreNix.PlatformPackage
 
             //Step 2 : Convert this size to a hexadecimal value (and clamp it)
             int[] cylinderCommand = new int[4];
-#pragma warning disable IDE0018 // Applicable la variable inline
-            int tmp = 0;
-#pragma warning restore IDE0018 // Applicable la variable inline
             for (int i = 0; i < 4; i++)
             {
                 // A length of 0.2, the upper limit of GetCylinderSize, maps to 0xFFFF; the neutral
                 // 0.125 maps to about 40959.
-                tmp = Mathf.RoundToInt((cylinderSize[i] / 0.2f) * (0xFFFF));
-                cylinderCommand[i] = tmp;
+                cylinderCommand[i] = Mathf.RoundToInt((cylinderSize[i] / 0.2f) * (0xFFFF));
             }
 
             //Convert values to string hexadecimal values

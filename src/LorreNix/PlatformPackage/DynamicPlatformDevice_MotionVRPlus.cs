@@ -23,7 +23,7 @@ namespace LorreNix.PlatformPackage
             {
                 // The same Thread loop, and so the same MotionVR states and port number, is used
                 // here.
-                _threadController.StartThread(new ThreadController.ThreadAction(Thread), null, false);
+                _threadController.StartThread(Thread, null, false);
             }            
         }
 

@@ -35,8 +35,8 @@ namespace LorreNix.PlatformPackage
                     return new StateMachine.Stop((int)State.Disabled);
             }
 
-            ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).OpenSerialPort(8);
-            if (((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady())
+            (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).OpenSerialPort(8);
+            if ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
             {
                 // The port opened here stays open for the later states.
                 return new MotionVRState_Initilization();
@@ -70,8 +70,8 @@ namespace LorreNix.PlatformPackage
 
             try
             {
-                ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendInitToMotionVR(0.02f);                
-                ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendDataToMotionVR(new LogicalModifiers(0f, 0f, 0f));
+                (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendInitToMotionVR(0.02f);                
+                (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendDataToMotionVR(new LogicalModifiers(0f, 0f, 0f));
             }
             catch (System.Exception e)
             {
@@ -87,7 +87,7 @@ namespace LorreNix.PlatformPackage
                 // when it does not time out.
                 return new MotionVRState_Running();
             }
-            ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendDataToMotionVR(new LogicalModifiers(0f, 0f, 0f));
+            (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendDataToMotionVR(new LogicalModifiers(0f, 0f, 0f));
             if (MotionVR_Manager.IsEmergencyStop())
                 return new MotionVRState_EmergencyStop();
             if (MotionVR_Manager.IsShutdownInProgress())
@@ -96,7 +96,7 @@ namespace LorreNix.PlatformPackage
         }
         public override void Exit()
         {
-            ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendInitToMotionVR(1f);            
+            (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendInitToMotionVR(1f);            
             if (MotionVR_Manager.Verbose)
                 UnityEngine.Debug.Log("[MotionVR] Exit State_Initilization");
         }
@@ -123,16 +123,16 @@ namespace LorreNix.PlatformPackage
 
                 // A lost port is reopened on the next pass; while it is closed, GetStateID reports
                 // Idle instead of Running.
-                if (!((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady())
-                    ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).OpenSerialPort(8);
+                if (!(MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
+                    (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).OpenSerialPort(8);
                 else
                 {                    
-                    ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendCurrentDataToMotionVR();                    
+                    (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendCurrentDataToMotionVR();                    
                 }
             }
             catch (System.Exception)
             {
-                ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).CloseSerialPort();
+                (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).CloseSerialPort();
                 //Event on RunningState handles connectivity error.
             }
 
@@ -146,7 +146,7 @@ namespace LorreNix.PlatformPackage
         }
         public override int GetStateID()
         {
-            if (!((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady())
+            if (!(MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
                 return (int)State.Idle;
             return (int)State.Running;
         }
@@ -161,15 +161,15 @@ namespace LorreNix.PlatformPackage
                 UnityEngine.Debug.Log("[MotionVR] Enter State_Closure : Release version");
             try
             {
-                UnityEngine.Debug.Log("Is port ready : " + ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady());
+                UnityEngine.Debug.Log("Is port ready : " + (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady());
                 // Parking is attempted only when the port is already open; OpenSerialPort closes
                 // it first and reopens it before the slow-speed raw frame is sent.
-                if (((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady())
+                if ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
                 {
-                    ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).OpenSerialPort(8);
-                    ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendInitToMotionVR(0.02f);
+                    (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).OpenSerialPort(8);
+                    (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendInitToMotionVR(0.02f);
 
-                    ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendRawDataToMotionVR(new int[] { 0, 0, 0, 0 });
+                    (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendRawDataToMotionVR(new int[] { 0, 0, 0, 0 });
                 }
             }
             catch (System.Exception e)
@@ -183,19 +183,19 @@ namespace LorreNix.PlatformPackage
         {
             // The seat is held at minimum for up to 5 seconds, or until the port drops, then the
             // machine stops with Quitting.
-            if (timer.Elapsed.TotalSeconds > duration || !((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady())
+            if (timer.Elapsed.TotalSeconds > duration || !(MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
             {
                 return new StateMachine.Stop((int)State.Quitting);
             }
-            ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).SendRawDataToMotionVR(new int[] { 0, 0, 0, 0 });
+            (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).SendRawDataToMotionVR(new int[] { 0, 0, 0, 0 });
             return base.Process();
         }
         public override void Exit()
         {
             if (MotionVR_Manager.Verbose)                
                 UnityEngine.Debug.Log("[MotionVR] Exit State_Closure");
-            if (((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).IsSerialPortReady())
-                ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR)).CloseSerialPort();
+            if ((MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).IsSerialPortReady())
+                (MotionVR_Manager.CurrentDynamicPlatformDevice as DynamicPlatformDevice_MotionVR).CloseSerialPort();
         }
         public override int GetStateID()
         {

@@ -41,7 +41,7 @@ namespace LorreNix.PlatformPackage
             // The smoothing is seeded with the stored baseline, so the Kalman filters start from
             // the empty-plate load rather than from zero.
             smoothingClass.AddTickInformation(GetBaseline());
-            _thread = new Thread(new ThreadStart(Thread));
+            _thread = new Thread(Thread);
             _thread.Start();
         }
 

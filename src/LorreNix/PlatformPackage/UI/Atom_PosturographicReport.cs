@@ -89,7 +89,7 @@ namespace LorreNix.PlatformPackage.UI
             yield return new WaitForEndOfFrame();
             yield return new WaitForEndOfFrame();
             // Generate report pages
-            Texture2D[] reportPages = reportCameras.ToList().Select(x => RenderTextureToTexture2D(x.targetTexture)).ToArray();
+            Texture2D[] reportPages = reportCameras.Select(x => RenderTextureToTexture2D(x.targetTexture)).ToArray();
             // Create Pdf document
             pdfDocument doc = new pdfDocument("Report", "Solvira");
             // Generate pdf pages
