@@ -254,7 +254,6 @@ public class MirrorBall : MonoBehaviour
 
 
         float sphere_radius = m_diameter * 0.5f;
-        bool on_off = false;
 
         // Steps are twice the angle, so an angle of 10 places lights every 20 degrees on each
         // axis.
@@ -295,10 +294,9 @@ public class MirrorBall : MonoBehaviour
                         l.intensity = m_intensity;
                         l.spotAngle = m_hole_diameter;
                         m_lights.Add(light);
-                };
+                }
 
             }
-            on_off = !on_off;
         }
 
         // The parent is reset after placement so lights are built in a fixed frame, then the saved

@@ -78,7 +78,6 @@ public class PlanetariumLights : MonoBehaviour
         Variables.instance.LightGapsAngle = factor;
 
         float sphere_radius = m_diameter * 0.5f;
-        bool on_off = false;
 
         for (float theta = 0; theta < 2.0f * Mathf.PI; theta += (Variables.instance.LightGapsAngle * 2) * Mathf.Deg2Rad)
         {
@@ -119,7 +118,6 @@ public class PlanetariumLights : MonoBehaviour
                 }
 
             }
-            on_off = !on_off;
         }
 
         transform.eulerAngles = Vector3.right * 90;
